@@ -1,0 +1,19 @@
+#region using
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+#endregion
+namespace ELROREX.regsiter
+{
+    public partial class RHead : System.Web.UI.UserControl
+    {
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+    }
+}
