@@ -586,7 +586,7 @@ namespace Elrorex
                     custBirth = SqlDateText(custBirth);
 
                     string adminID = ar.GetIDByUserID("admin");
-                    string tmpCycleDays = ar.SiteCycleDays();   //平台客户基础周期天数
+                    string tmpCycleDays = ar.SiteCycleDays().ToString();   //平台客户基础周期天数
 
                     Int64 maxTrans = 0;
                     string nowDate = String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);

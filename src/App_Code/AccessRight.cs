@@ -24,7 +24,7 @@ namespace Elrorex.App_Code
         /// <summary>
         /// 注册控制中心地址
         /// </summary>
-        public string RegServer = "http://reg.vendor.example";
+        public string RegServer = System.Configuration.ConfigurationManager.AppSettings["RegServer"];
         /// <summary>
         /// 当前系统类型 -用于校验的验证码
         /// </summary>

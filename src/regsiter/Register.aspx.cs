@@ -41,7 +41,7 @@ namespace ELROREX.regsiter
         private ClassDatabase db = new ClassDatabase();
         private AutoTransfer at = new AutoTransfer();
         private CheckFunction cf = new CheckFunction();
-        private ClientFunction sf = new ClientFunction();
+        private Elrorex.ServerFunction sf = new Elrorex.ServerFunction();
         private RegisterClient registerclient = new RegisterClient("B004");
 
         protected void Page_Load(object sender, EventArgs e)
