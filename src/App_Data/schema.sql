@@ -82,7 +82,6 @@ CREATE TABLE BS_Register (
     MAC varchar(200) NULL,
     MACCode varchar(50) NULL,
     HIDCode varchar(100) NULL,
-    HID varchar(100) NULL,
     EndTime datetime NULL,
     AddTime datetime NULL,
     IPName varchar(50) NULL,
@@ -274,7 +273,7 @@ INSERT INTO BS_CreateNewID (StrDate, IntDate, CurValue) VALUES ('19000101', 0, 0
 
 INSERT INTO BS_Config (ID, ConfigCode, ConfigName, ConfigValue, Comment) VALUES
     (1, 'C011', '每页显示数量', '10', '5~50'),
-    (2, 'C012', '网站名称', 'N', '不得大于20字, N=默认名称'),
+    (2, 'C012', '网站名称', '家装客户管理系统', '20字以内，N=默认名称'),
     (3, 'C013', '客户跟进周期(天)', '10', '1~1000');
 
 INSERT INTO BS_Role (ID, RoleName, Comment, State, RoleType) VALUES
