@@ -55,13 +55,15 @@ public class WebHost : MarshalByRefObject
     {
         readonly HttpListenerContext context;
         readonly byte[] body;
+        readonly string page;
         readonly MemoryStream output = new MemoryStream();
         readonly ManualResetEvent ended = new ManualResetEvent(false);
 
         public Request(HttpListenerContext context)
-            : base(Page(context.Request.Url.AbsolutePath), context.Request.Url.Query.TrimStart('?'), null)
+            : base("", context.Request.Url.Query.TrimStart('?'), null)
         {
             this.context = context;
+            page = Page(context.Request.Url.AbsolutePath);
             var buffer = new MemoryStream();
             context.Request.InputStream.CopyTo(buffer);
             body = buffer.ToArray();
@@ -83,6 +85,10 @@ public class WebHost : MarshalByRefObject
             ended.WaitOne();
         }
 
+        public override string GetUriPath() { return "/" + page; }
+        public override string GetFilePath() { return "/" + page; }
+        public override string GetPathInfo() { return ""; }
+        public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, page); }
         public override string GetHttpVerbName() { return context.Request.HttpMethod; }
         public override string GetHttpVersion() { return "HTTP/1.1"; }
         public override string GetRawUrl() { return context.Request.RawUrl; }
