@@ -78,7 +78,7 @@ namespace Elrorex
                         strb.AppendFormat(@" delete from CustomerPhoto where CustPhoID={0}", long.Parse(id));
                         db.ExcuteCommandSql(strb.ToString());
                     }
-                    return true;
+                    return flag;
                 }
                 catch
                 {

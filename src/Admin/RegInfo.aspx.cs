@@ -36,7 +36,7 @@ namespace Elrorex
             StringBuilder strSql = new StringBuilder();
             try
             {
-                strSql.Append("select IPName,MACCode,AddTime,MAC,CustName,DomainName,EndTime,HID,Contacts,QQ,TelePhone,Email ");
+                strSql.Append("select IPName,MACCode,AddTime,MAC,CustName,DomainName,EndTime,HIDCode as HID,Contacts,QQ,TelePhone,Email ");
                 strSql.Append("from BS_Register ");
                 strSql.AppendFormat("where MAC='{0}'",sf.GetMAC().Split('|')[0].ToString());
 

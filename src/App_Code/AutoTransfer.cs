@@ -193,7 +193,7 @@ namespace Elrorex.App_Code
 
                 script = String.Format(script, url, target, windowFeatures);
                 // 在当前页面执行刚才定义js脚本，用RegisterStartupScript比较好，这样不易与页面上的其他脚本混淆  
-                ScriptManager.RegisterStartupScript(page, typeof(Page), "Redirect", script, true);
+                page.ClientScript.RegisterStartupScript(typeof(Page), "Redirect", script, true);
             }
         }
         public DataTable ExportExcelTable(string CustomerSel, string CustomerType, string DecorateProgress, string FollowStage, string CustPhone, string TypeAttribute, string SqlStr)

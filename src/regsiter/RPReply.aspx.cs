@@ -58,7 +58,7 @@ namespace ELROREX.regsiter
                 try
                 {
                     StringBuilder Sqlstr = new StringBuilder();
-                    Sqlstr.AppendFormat("select Answer from BS_Admin where UserID='{0}' and Answer='{1}'", strUserID, strOldAnswer);
+                    Sqlstr.AppendFormat("select Answer from BS_Admin where UserID='{0}' and Answer='{1}'", strUserID, cf.md5(strOldAnswer, 32));
                     if (!db.IsExistInTable(Sqlstr.ToString()))
                     {
                         ReturnValue = false;

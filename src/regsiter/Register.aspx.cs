@@ -98,7 +98,7 @@ namespace ELROREX.regsiter
             string ReturnID = "";
 
             long uid = at.AutoNewStrID();
-            string strAnswer = txtNewAnswer.Text.Trim().Replace("'", "''");
+            string strAnswer = cf.md5(cf.InitString(txtNewAnswer.Text), 32);
             string strQuestion = txtNewQuestion.Text.Trim().Replace("'", "''");
             string strUserId = txtt_user.Text.Trim().Replace("'", "''");
             string strPassWord = txtt_pass.Text.Trim();

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="DeletePhoto.aspx.cs" Inherits="Elrorex.DeletePhoto" %>

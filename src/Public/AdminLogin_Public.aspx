@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="AdminLogin_Public.aspx.cs" Inherits="Elrorex.AdminLogin_Public" %>
