@@ -54,14 +54,14 @@ public class AdminAreaTests
             var row = Regex.Matches(p.Html, @"<tr\b.*?</tr>", RegexOptions.Singleline).Select(m => m.Value)
                 .FirstOrDefault(r => r.Contains("GridView1") && WebUtility.HtmlDecode(r).Contains(text));
             if (row != null) return (p, row);
-            Assert.Contains($"'Page${n}'", p.Html);
+            Assert.Contains($"'Page${n}'", WebUtility.HtmlDecode(p.Html));
             p = await b.PostBack(p, "GridView1", $"Page${n}");
         }
     }
 
-    static int RowIndex(string row, string command = "Edit") => int.Parse(Regex.Match(row, "'" + command + @"\$(\d+)'").Groups[1].Value);
+    static int RowIndex(string row, string command = "Edit") => int.Parse(Regex.Match(WebUtility.HtmlDecode(row), "'" + command + @"\$(\d+)'").Groups[1].Value);
     // Mono renders a grid's Update link as a postback of the link itself, not of the grid with "Update$n".
-    static string UpdateTarget(WebPage edit) => Regex.Match(WebUtility.HtmlDecode(edit.Html), @"__doPostBack\('([^']*GridView1\$ctl\d+\$ctl\d+)',''\)"">Update").Groups[1].Value;
+    static string UpdateTarget(WebPage edit) => Regex.Match(WebUtility.HtmlDecode(edit.Html), @"__doPostBack\('([^']*GridView1\$ctl\d+\$ctl\d+)',''\)"">更新").Groups[1].Value;
     static string CheckBoxName(string row) => WebUtility.HtmlDecode(Regex.Match(row, @"name=""([^""]*CheckSelect)""").Groups[1].Value);
 
     // ---- access ----

@@ -12,6 +12,9 @@ public class CustomerTests
     readonly SiteFixture site;
     public CustomerTests(SiteFixture site) => this.site = site;
 
+    // The Excel exports declare charset GB2312 (over UTF-8 bytes, as the code sets them): let the client read them.
+    static CustomerTests() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
     static readonly Random random = new();
     static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
     static string NewPhone() => "137" + random.Next(10_000_000, 99_999_999);
@@ -81,7 +84,7 @@ public class CustomerTests
     }
 
     // The opening tag of the table row that shows text.
-    static string RowTag(WebPage p, string text) => "<tr" + Regex.Split(p.Html, "<tr").Single(r => r.Contains(text)).Split('>')[0];
+    static string RowTag(WebPage p, string text) => "<tr" + Regex.Split(p.Html, "<tr").Single(r => r.Contains($"<td>{text}</td>")).Split('>')[0];
 
     static string Open(long id) => $"window.open(\"../Public/ViewCustomer.aspx?ID={id}\"";
 
@@ -101,7 +104,7 @@ public class CustomerTests
         var follow = site.Rows("select * from CustomerFollow where CustomerID=$1", c.Id).Single();
         Assert.Equal((1L, "ADD", "新增客户", StageA, ProgressA, MarkID), ((long)follow["CFTrans"], follow["CFTranType"], follow["CFOther"],
             (long)follow["CFStage"], (long)follow["CFDecorateProgress"], (long)follow["CFFollowMark"]));
-        Assert.True((await site.Admin().Get("Admin/MyCustomer.aspx")).Has(c.Name));
+        Assert.True((await Search(site.Admin(), "Admin/MyCustomer.aspx", new() { ["TxtCustPhone_Find"] = c.Phone })).Has(c.Name));
     }
 
     [Fact]
@@ -127,10 +130,14 @@ public class CustomerTests
     [Fact]
     public async Task MyCustomer_ListAndSearchByDateTypeProgressStagePhone()
     {
-        var admin = site.Admin();
+        var (saler, _) = NewUser();
+        var admin = site.As(saler);
         var a = await AddCustomer(admin, TypeA, ProgressA, StageA);
         var b = await AddCustomer(admin, TypeB, ProgressB, StageB);
         string page = "Admin/MyCustomer.aspx";
+        var all = await admin.Get(page);
+        Assert.True(all.Has(a.Name) && all.Has(b.Name));
+        Assert.Contains("当前查询共有客户数：2", all.Html);
         var byPhone = await Search(admin, page, new() { ["TxtCustPhone_Find"] = a.Phone });
         Assert.True(byPhone.Has(a.Name) && !byPhone.Has(b.Name));
         Assert.Contains("当前查询共有客户数：1", byPhone.Html);
@@ -179,7 +186,8 @@ public class CustomerTests
     [Fact]
     public async Task Follow_ListsDueCustomersWithDelayedMarked()
     {
-        var admin = site.Admin();
+        var (saler, _) = NewUser();
+        var admin = site.As(saler);
         var due = await AddCustomer(admin);
         var delayed = await AddCustomer(admin);
         site.Exec("update Customer set DelayDays=3,CurrentDays=13 where CustomerID=$1", delayed.Id);
@@ -207,6 +215,10 @@ public class CustomerTests
         var page2 = await admin.PostBack(track, "GridView2", "Page$2");
         Assert.Contains("<td>新增</td>", page2.Html);
         Assert.DoesNotContain("<td>11</td>", page2.Html);
+        var view = await site.Anonymous().Get($"Public/ViewCustomer.aspx?ID={c.Id}");
+        Assert.True(view.Has("<td>11</td>") && !view.Has("<td>新增</td>"));
+        var view2 = await site.Anonymous().PostBack(view, "GridView1", "Page$2");
+        Assert.True(view2.Has("<td>新增</td>") && view2.Has(c.Name) && !view2.Has("<td>11</td>"));
     }
 
     [Fact]
@@ -271,24 +283,25 @@ public class CustomerTests
     {
         var admin = site.Admin();
         var (saler, salerId) = NewUser();
-        var a = await AddCustomer(admin, TypeA, ProgressA, StageA);
+        var a = await AddCustomer(site.As(saler), TypeA, ProgressA, StageA);
         var b = await AddCustomer(site.As(saler), TypeB, ProgressB, StageB);
-        string page = "Admin/AllCustomer.aspx";
-        var all = await admin.Get(page);
-        Assert.True(all.Has(a.Name) && all.Has(b.Name));
-        Assert.Contains("当前查询共有客户数：", all.Html);
+        string page = "Admin/AllCustomer.aspx", owner = salerId.ToString();
+        var mine = await Search(admin, page, new() { ["DDLUserID"] = owner });
+        Assert.True(mine.Has(a.Name) && mine.Has(b.Name));
+        Assert.Contains("当前查询共有客户数：2", mine.Html);
         var byPhone = await Search(admin, page, new() { ["TxtCustPhone_Find"] = b.Phone });
         Assert.True(byPhone.Has(b.Name) && !byPhone.Has(a.Name));
-        foreach (var (ddl, value) in new[] { ("DDLCustomerType", TypeB), ("DDLDecorateProgress", ProgressB), ("DDLFollowStage", StageB), ("DDLUserID", salerId) })
+        foreach (var (ddl, value) in new[] { ("DDLCustomerType", TypeB), ("DDLDecorateProgress", ProgressB), ("DDLFollowStage", StageB) })
         {
-            var found = await Search(admin, page, new() { [ddl] = value.ToString() });
+            var found = await Search(admin, page, new() { ["DDLUserID"] = owner, [ddl] = value.ToString() });
             Assert.True(found.Has(b.Name) && !found.Has(a.Name), ddl);
         }
-        var notOverdue = await Search(admin, page, new() { ["DDLCustomerSel"] = "PRI", ["DDLIsDayStart"] = "Y" });
+        var notOverdue = await Search(admin, page, new() { ["DDLUserID"] = owner, ["DDLCustomerSel"] = "PRI", ["DDLIsDayStart"] = "Y" });
         Assert.True(notOverdue.Has(a.Name) && notOverdue.Has(b.Name));
-        Assert.False((await Search(admin, page, new() { ["DDLCustomerSel"] = "COM" })).Has(a.Name));
+        Assert.Contains("当前查询无客户", (await Search(admin, page, new() { ["DDLUserID"] = owner, ["DDLCustomerSel"] = "COM" })).Html);
+        Assert.Contains("当前查询无客户", (await Search(admin, page, new() { ["DDLUserID"] = owner, ["DDLIsDayStart"] = "N" })).Html);
         string tomorrow = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
-        Assert.False((await Search(admin, page, new() { ["TxtStartDate"] = tomorrow, ["TxtEndDate"] = tomorrow })).Has(a.Name));
+        Assert.Contains("当前查询无客户", (await Search(admin, page, new() { ["DDLUserID"] = owner, ["TxtStartDate"] = tomorrow, ["TxtEndDate"] = tomorrow })).Html);
     }
 
     [Fact]
@@ -337,22 +350,25 @@ public class CustomerTests
     {
         var admin = site.Admin();
         var c = await AddCustomer(admin, TypeB);
+        var other = await AddCustomer(admin, TypeA);
         var list = await Search(admin, "Admin/AllCustomer.aspx", new() { ["DDLCustomerType"] = TypeB.ToString() });
         var xls = await admin.Post(list, "BtExport");
         Assert.Contains("<table", xls.Html);
-        Assert.Contains(c.Phone, xls.Html);
+        Assert.Contains($"<td>{c.Id}</td>", xls.Html);
+        Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
+        Assert.DoesNotContain(other.Phone, xls.Html);
         Assert.DoesNotContain("<form", xls.Html);
-        Assert.DoesNotContain("客户测试类型A", xls.Html);
     }
 
     // ---------------- SafeCustomer ----------------
 
-    async Task<Cust> SealedCustomer(Browser admin)
+    // A customer of the user, added through MyCustomer and sealed through CustomerFollow.
+    async Task<Cust> SealedCustomer(Browser b)
     {
-        var c = await AddCustomer(admin);
-        var list = await Search(admin, "Admin/CustomerFollow.aspx", new() { ["TxtCustPhone_Find"] = c.Phone });
-        var track = await admin.Post(list, InRow(list, c.Phone, "ButtonTrack"));
-        var done = await admin.Post(track, "BtSafekeep", new() { ["DDLCustType_Safekeep"] = SafeType.ToString(), ["TxtCFOther_keep"] = "暂不装修" });
+        var c = await AddCustomer(b);
+        var list = await Search(b, "Admin/CustomerFollow.aspx", new() { ["TxtCustPhone_Find"] = c.Phone });
+        var track = await b.Post(list, InRow(list, c.Phone, "ButtonTrack"));
+        var done = await b.Post(track, "BtSafekeep", new() { ["DDLCustType_Safekeep"] = SafeType.ToString(), ["TxtCFOther_keep"] = "暂不装修" });
         Assert.Contains("封存客户资料保存成功", done.Html);
         return c;
     }
@@ -386,14 +402,15 @@ public class CustomerTests
     public async Task Safe_SoftDeleteAndExport()
     {
         var admin = site.Admin();
-        var c = await SealedCustomer(admin);
-        var d = await SealedCustomer(admin);
-        string page = "Admin/SafeCustomer.aspx";
-        var list = await admin.Get(page);
+        var (saler, salerId) = NewUser();
+        var c = await SealedCustomer(site.As(saler));
+        var d = await SealedCustomer(site.As(saler));
+        var list = await Search(admin, "Admin/SafeCustomer.aspx", new() { ["DDLUserID"] = salerId.ToString() });
         Assert.True(list.Has(c.Name) && list.Has(d.Name));
+        Assert.Contains("当前查询共有客户数：2", list.Html);
         var xls = await admin.Post(list, "BtExport");
         Assert.Contains("<table", xls.Html);
-        Assert.Contains(c.Phone, xls.Html);
+        Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
         Assert.DoesNotContain("<form", xls.Html);
         Assert.Contains("请勾选需要删除的数据", (await admin.Post(list, "BtDel")).Html);
         var deleted = await admin.Post(list, "BtDel", new() { [InRow(list, c.Phone, "CheckSelect")] = "on" });

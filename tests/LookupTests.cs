@@ -1,4 +1,5 @@
 // The ten lookup-list pages in Admin/: list, add, edit, delete; the rules that differ between pages.
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -25,9 +26,9 @@ public class LookupTests
         var p = await b.Get("Admin/" + page + ".aspx");
         for (int n = 2; ; n++)
         {
-            var m = Regex.Match(p.Html, "<td>" + Regex.Escape(name) + @"</td>.*?'Edit\$(\d+)'", RegexOptions.Singleline);
+            var m = Regex.Match(WebUtility.HtmlDecode(p.Html), "<td>" + Regex.Escape(name) + @"</td>.*?'Edit\$(\d+)'", RegexOptions.Singleline);
             if (m.Success) return (p, int.Parse(m.Groups[1].Value));
-            Assert.Contains($"'Page${n}'", p.Html);
+            Assert.True(p.Has($"'Page${n}'"), name + " not listed");
             p = await b.PostBack(p, "GridView1", $"Page${n}");
         }
     }
@@ -39,7 +40,8 @@ public class LookupTests
         var edit = await b.PostBack(p, "GridView1", $"Edit${row}");
         if (fields.Remove("Name", out var newName))
             fields[Regex.Match(edit.Html, @"name=""([^""]*GridView1\$ctl\d+\$ctl\d+)""").Groups[1].Value] = newName;
-        return await b.PostBack(edit, "GridView1", $"Update${row}", fields);
+        var save = Regex.Match(WebUtility.HtmlDecode(edit.Html), @"__doPostBack\('([^']*)',''\)"">保存").Groups[1].Value;
+        return await b.PostBack(edit, save, "", fields);
     }
 
     async Task<WebPage> Delete(Browser b, string page, string name)
@@ -60,9 +62,10 @@ public class LookupTests
             long total = (long)site.Scalar("select count(*) from HouseMaterial");
             var list = await b.Get("Admin/HouseMaterial.aspx");
             Assert.Contains("当前共有资料数：" + total, list.Html);
-            Assert.Equal(3, Regex.Matches(list.Html, @"'Edit\$\d+'").Count);
+            Assert.Equal(3, Regex.Matches(WebUtility.HtmlDecode(list.Html), @"'Edit\$\d+'").Count);
+            Assert.True(list.Has("'Page$2'"));
             var page2 = await b.PostBack(list, "GridView1", "Page$2");
-            Assert.Equal((int)Math.Min(3, total - 3), Regex.Matches(page2.Html, @"'Edit\$\d+'").Count);
+            Assert.Equal((int)Math.Min(3, total - 3), Regex.Matches(WebUtility.HtmlDecode(page2.Html), @"'Edit\$\d+'").Count);
         }
         finally { site.Exec("update BS_Config set ConfigValue=$1 where ConfigCode='C011'", old); }
     }
@@ -196,5 +199,7 @@ public class LookupTests
         site.Exec("update Customer set State='N' where CustomerID=$1", customerID);
         Assert.Contains($"刪除一个客户来源成功[{from}]", (await Delete(b, "CustomerFrom", from)).Html);
         Assert.Contains($"刪除一个房屋性质成功[{property}]", (await Delete(b, "HouseProperty", property)).Html);
+        site.Exec("delete from CustomerFollow where CustomerID=$1", customerID);
+        site.Exec("delete from Customer where CustomerID=$1", customerID);
     }
 }

@@ -804,7 +804,7 @@ namespace Elrorex
             }
 
             string sdate = TxtStartDate.Text.ToString();
-            string edate = TxtEndDate.Text.ToString();
+            string edate = TxtEndDate.Text.ToString() + " 23:59:59";
 
             string cdate=null;
             if (cf.IsDate(sdate) && cf.IsDate(edate))

@@ -75,8 +75,8 @@
                         </asp:DropDownList>
                     </EditItemTemplate>
                 </asp:TemplateField>
-                <asp:CommandField ShowEditButton="true" HeaderText="编辑" />
-                <asp:CommandField ShowDeleteButton="true" ButtonType="Link" HeaderText="删除" />
+                <asp:CommandField ShowEditButton="true" EditText="编辑" UpdateText="更新" CancelText="取消" HeaderText="编辑" />
+                <asp:CommandField ShowDeleteButton="true" ButtonType="Link" DeleteText="删除" HeaderText="删除" />
             </Columns>
         </asp:GridView>
     </asp:Panel>

@@ -78,7 +78,7 @@
                     <ItemTemplate><%# Eval("ShortComment") %></ItemTemplate>
                     <EditItemTemplate><asp:TextBox ID="TxtComment" runat="server" Text='<%# Eval("Comment") %>'></asp:TextBox></EditItemTemplate>
                 </asp:TemplateField>
-                <asp:CommandField ShowEditButton="true" HeaderText="编辑" />
+                <asp:CommandField ShowEditButton="true" EditText="编辑" UpdateText="更新" CancelText="取消" HeaderText="编辑" />
             </Columns>
         </asp:GridView>
     </asp:Panel>

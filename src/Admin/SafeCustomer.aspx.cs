@@ -494,7 +494,7 @@ namespace Elrorex
             string sPhone = TxtCustPhone_Find.Text.ToString();
             sPhone = cf.InitString(sPhone);
             string sGradeDate_Start = TxtStartDate.Text.ToString();
-            string sGradeDate_End = TxtEndDate.Text.ToString();
+            string sGradeDate_End = TxtEndDate.Text.ToString() + " 23:59:59";
             string sDateWhere = null;
             if (cf.IsDate(sGradeDate_Start) && cf.IsDate(sGradeDate_End))
             {

@@ -61,8 +61,8 @@
                     </EditItemTemplate>
                 </asp:TemplateField>
                 <asp:BoundField DataField="EditDate" HeaderText="修改时间" ReadOnly="true" />
-                <asp:CommandField ShowEditButton="true" HeaderText="编辑" />
-                <asp:CommandField ShowDeleteButton="true" ButtonType="Link" HeaderText="删除" />
+                <asp:CommandField ShowEditButton="true" EditText="编辑" UpdateText="更新" CancelText="取消" HeaderText="编辑" />
+                <asp:CommandField ShowDeleteButton="true" ButtonType="Link" DeleteText="删除" HeaderText="删除" />
             </Columns>
         </asp:GridView>
     </asp:Panel>

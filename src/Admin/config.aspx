@@ -15,7 +15,7 @@
                 <EditItemTemplate><asp:TextBox ID="TxtConfigValueEdit" runat="server" Text='<%# Eval("ConfigValue") %>' MaxLength="20"></asp:TextBox></EditItemTemplate>
             </asp:TemplateField>
             <asp:BoundField DataField="Comment" HeaderText="说明" ReadOnly="true" />
-            <asp:CommandField ShowEditButton="true" HeaderText="编辑" />
+            <asp:CommandField ShowEditButton="true" EditText="编辑" UpdateText="更新" CancelText="取消" HeaderText="编辑" />
         </Columns>
     </asp:GridView>
 </asp:Content>
