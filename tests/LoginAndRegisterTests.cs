@@ -41,6 +41,12 @@ public class LoginAndRegisterTests
     }
 
     [Fact]
+    public async Task LoginPage_ShowsSiteNameFromConfig()
+    {
+        Assert.True((await site.Anonymous().Get("Login.aspx")).Has("<h1>家装客户管理系统</h1>"));
+    }
+
+    [Fact]
     public async Task Login_LicenceRefused_SendsToRegisterWithAlert()
     {
         var browser = site.Anonymous();

@@ -31,6 +31,12 @@ public sealed class SiteFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        try { await Start(); }
+        catch { await DisposeAsync(); throw; }
+    }
+
+    async Task Start()
+    {
         string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
         int port = FreePort();
         var psi = new ProcessStartInfo("setsid", "bash run.sh") { WorkingDirectory = root, RedirectStandardOutput = true, RedirectStandardError = true };
