@@ -20,28 +20,16 @@ public class AdminAreaTests
     readonly SiteFixture site;
     public AdminAreaTests(SiteFixture site) => this.site = site;
 
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
     static string Now => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
     static long NewId() => 9000000000000000 + Random.Shared.NextInt64(1, 999999999999999);
     static string Md5(string s) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
 
-    // A user account (inserted directly) with one role, or none when role is 0.
-    (string userId, long id) NewUser(long role = AdminRole, string adminType = "admin")
-    {
-        string userId = Unique("u");
-        long id = NewId();
-        site.Exec("insert into BS_Admin(ID,UserID,UserName,PassWord,EditDate,LoginDate,State,AdminType) values($1,$2,$3,$4,$5,$5,'Y',$6)",
-            id, userId, "测试" + userId, Md5("pw"), Now, adminType);
-        if (role != 0)
-            site.Exec("insert into BS_RoleMapUser(ID,UserID,RoleID,RoleType,CreateTime) values($1,$2,$3,'admin',$4)", NewId(), id, role, Now);
-        return (userId, id);
-    }
 
     // A role (inserted directly) granted the given BS_Menu IDs.
     long NewRole(params long[] menus)
     {
         long role = NewId();
-        site.Exec("insert into BS_Role(ID,RoleName,Comment,State,RoleType) values($1,$2,' ','Y','admin')", role, Unique("组"));
+        site.Exec("insert into BS_Role(ID,RoleName,Comment,State,RoleType) values($1,$2,' ','Y','admin')", role, SiteFixture.Unique("组"));
         foreach (long m in menus) site.Exec("insert into BS_RoleMapMenu(ID,RoleID,MenuID) values($1,$2,$3)", NewId(), role, m);
         return role;
     }
@@ -77,7 +65,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Access_RoleWithoutThePage_IsRefused()
     {
-        var (user, _) = NewUser(NewRole(1));
+        var (user, _) = site.NewUser("admin", NewRole(1));
         var b = site.As(user);
         Assert.False((await b.Get("Admin/index.aspx")).Has("登陆的账号无权限"));
         Assert.True((await b.Get("Admin/admin.aspx")).Has("登陆的账号无权限"));
@@ -86,7 +74,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Access_StaleLoginTime_TimesOut()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var b = site.Anonymous();
         b.Cookies.Add(new Uri(site.BaseUrl), new Cookie("talnorex_B04_Ad", $"AdminUserID={user}&UserLoginTime=2001-01-01 00:00:00"));
         Assert.True((await b.Get("Admin/index.aspx")).Has("授权超时,或已在其他地方登陆,请重新登陆"));
@@ -97,7 +85,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Master_ShowsNameFaceMenuAndLogout()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var page = await site.As(user).Get("Admin/index.aspx?PageCode=1");
         Assert.True(page.Has("测试" + user));
         Assert.Contains("Images/Face/default5.png", page.Html);
@@ -111,7 +99,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Master_LogoutLinkEndsTheLogin()
     {
-        var b = site.As(NewUser().userId);
+        var b = site.As(site.NewUser("admin").userId);
         var page = await b.Get("LoginOut.aspx");
         Assert.EndsWith("/Login.aspx", page.Url);
         Assert.True((await b.Get("Admin/index.aspx")).Has("请登陆系统"));
@@ -122,7 +110,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Home_ShowsMyAccountAndPendingCounts()
     {
-        var (user, id) = NewUser();
+        var (user, id) = site.NewUser("admin");
         var page = await site.As(user).Get("Admin/index.aspx");
         Assert.Matches($@"LabUserID"">{user}<", page.Html);
         Assert.Matches(@"LabAdminType"">管理员<", page.Html);
@@ -138,7 +126,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Home_SalerSeesNoDelayCount()
     {
-        var page = await site.As(NewUser(AdminRole, "saler").userId).Get("Admin/index.aspx");
+        var page = await site.As(site.NewUser().userId).Get("Admin/index.aspx");
         Assert.Matches(@"LabAdminType"">销售员<", page.Html);
         Assert.DoesNotContain("LabCustomerDelay", page.Html);
     }
@@ -157,7 +145,7 @@ public class AdminAreaTests
         var b = site.Admin();
         Assert.True((await b.Get("Admin/admin.aspx")).Has("当前共有资料数："));
 
-        string user = Unique("t");
+        string user = SiteFixture.Unique("t");
         var page = await AddUser(b, new() { ["TxtUserID"] = user, ["TxtUserName"] = "新用户", ["TxtPassWord"] = "p1", ["DDLState"] = "Y", ["DDLAdminType"] = "checker" });
         Assert.True(page.Has($"添加用户账号成功[{user}]"));
         var row = site.Rows("select * from BS_Admin where UserID=$1", user).Single();
@@ -193,15 +181,15 @@ public class AdminAreaTests
         var b = site.Admin();
         Assert.True((await AddUser(b, new() { ["TxtUserID"] = "", ["TxtUserName"] = "x", ["TxtPassWord"] = "p" })).Has("请输入用户账号"));
         Assert.True((await AddUser(b, new() { ["TxtUserID"] = new string('a', 21), ["TxtUserName"] = "x", ["TxtPassWord"] = "p" })).Has("用户账号不得大于20字"));
-        Assert.True((await AddUser(b, new() { ["TxtUserID"] = Unique("t"), ["TxtUserName"] = "", ["TxtPassWord"] = "p" })).Has("请输入姓名"));
-        Assert.True((await AddUser(b, new() { ["TxtUserID"] = Unique("t"), ["TxtUserName"] = new string('名', 21), ["TxtPassWord"] = "p" })).Has("姓名不得大于20字"));
+        Assert.True((await AddUser(b, new() { ["TxtUserID"] = SiteFixture.Unique("t"), ["TxtUserName"] = "", ["TxtPassWord"] = "p" })).Has("请输入姓名"));
+        Assert.True((await AddUser(b, new() { ["TxtUserID"] = SiteFixture.Unique("t"), ["TxtUserName"] = new string('名', 21), ["TxtPassWord"] = "p" })).Has("姓名不得大于20字"));
         Assert.True((await AddUser(b, new() { ["TxtUserID"] = SiteFixture.AdminUserID, ["TxtUserName"] = "x", ["TxtPassWord"] = "p" })).Has($"用户账号[{SiteFixture.AdminUserID}]已存在，不允許添加"));
     }
 
     [Fact]
     public async Task Users_CannotDeleteOneself()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var b = site.As(user);
         var (list, tr) = await FindRow(b, await b.Get("Admin/admin.aspx"), user);
         var page = await b.PostBack(list, "GridView1", $"Delete${RowIndex(tr, "Delete")}");
@@ -231,7 +219,7 @@ public class AdminAreaTests
             Assert.Equal("20", site.Scalar("select ConfigValue from BS_Config where ConfigCode='C011'"));
             Assert.True((await EditConfig(b, "C013", "30")).Has("编辑设置成功["));
             Assert.Equal("30", site.Scalar("select ConfigValue from BS_Config where ConfigCode='C013'"));
-            string name = Unique("测试CRM");
+            string name = SiteFixture.Unique("测试CRM");
             Assert.True((await EditConfig(b, "C012", name)).Has("编辑设置成功[网站名称]"));
             Assert.True((await site.Anonymous().Get("Login.aspx")).Has(name));
             Assert.True((await b.Get("Admin/index.aspx")).Has(name));
@@ -260,7 +248,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Profile_ChangeNameAndFaceImage()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var b = site.As(user);
         var page = await b.Get("Admin/Setting.aspx");
         Assert.Contains($"value=\"{user}\"", page.Html);
@@ -281,7 +269,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Profile_ChecksNameAndImageType()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var b = site.As(user);
         var page = await b.Get("Admin/Setting.aspx");
         Assert.True((await b.Post(page, "BT_Add", new() { ["TxtUserName"] = "" })).Has("请输入姓名"));
@@ -292,7 +280,7 @@ public class AdminAreaTests
     [Fact]
     public async Task Profile_SetQuestionAndAnswer()
     {
-        var (user, _) = NewUser();
+        var (user, _) = site.NewUser("admin");
         var b = site.As(user);
         var page = await b.Get("Admin/Setting.aspx");
         Assert.True((await b.Post(page, "BT_SetAnswer", new() { ["DDLQuestion"] = "", ["TxtAnswer"] = "红色" })).Has("请选择问题"));
@@ -323,7 +311,7 @@ public class AdminAreaTests
         var page = await site.Admin().Get("Admin/RegInfo.aspx");
         Assert.True(page.Has(" - Version:1.0.3.5P"));
 
-        string mac = ThisMachineMac(), cust = Unique("客户");
+        string mac = ThisMachineMac(), cust = SiteFixture.Unique("客户");
         site.Exec("insert into BS_Register(MAC,MACCode,HIDCode,EndTime,AddTime,IPName,CustName,DomainName,Contacts,QQ,TelePhone,Email) values($1,'not-a-key','HID-TEST-1','2030-01-02 03:04:05',$2,'host',$3,'crm.example','李四','123','010-1','a@example.com')",
             mac, Now, cust);
         try
@@ -353,7 +341,7 @@ public class AdminAreaTests
     {
         var b = site.Admin();
         Assert.True((await b.Get("Admin/BS_Role.aspx")).Has("当前共有资料数："));
-        string name = Unique("销售组");
+        string name = SiteFixture.Unique("销售组");
         Assert.True((await AddRole(b, name)).Has($"添加权限组成功[{name}]"));
         long role = (long)site.Scalar("select ID from BS_Role where RoleName=$1", name);
         Assert.Equal("admin", site.Scalar("select RoleType from BS_Role where ID=$1", role));
@@ -380,7 +368,7 @@ public class AdminAreaTests
         Assert.True(page.Has($"编辑权限组成功[{name}]"));
         Assert.Equal(new long[] { 1, 5, 504 }, site.Rows("select MenuID from BS_RoleMapMenu where RoleID=$1 order by MenuID", role).Select(r => (long)r["MenuID"]));
 
-        var (user, _) = NewUser(role);
+        var (user, _) = site.NewUser("admin", role);
         var ub = site.As(user);
         var home = await ub.Get("Admin/index.aspx");
         Assert.Contains("Admin/index.aspx?PageCode=1\"", home.Html);
@@ -401,7 +389,7 @@ public class AdminAreaTests
     public async Task Roles_DeleteUnused()
     {
         var b = site.Admin();
-        string name = Unique("临时组");
+        string name = SiteFixture.Unique("临时组");
         Assert.True((await AddRole(b, name)).Has($"添加权限组成功[{name}]"));
         long role = (long)site.Scalar("select ID from BS_Role where RoleName=$1", name);
         site.Exec("insert into BS_RoleMapMenu(ID,RoleID,MenuID) values($1,$2,1)", NewId(), role);
@@ -416,7 +404,7 @@ public class AdminAreaTests
     public async Task Roles_DuplicateNamesAndNoTickAreRefused()
     {
         var b = site.Admin();
-        string name = Unique("重复组");
+        string name = SiteFixture.Unique("重复组");
         Assert.True((await AddRole(b, name)).Has($"添加权限组成功[{name}]"));
         Assert.True((await AddRole(b, name)).Has($"权限组[{name}]已存在，不允許添加"));
 
@@ -442,7 +430,7 @@ public class AdminAreaTests
     public async Task Notices_AddEditViewDelete()
     {
         var b = site.Admin();
-        string title = Unique("维护通知");
+        string title = SiteFixture.Unique("维护通知");
         var page = await AddNotice(b, title, "<p>今晚<b>22点</b>维护</p>");
         Assert.True(page.Has($"添加公告成功[{title}]"));
         var row = site.Rows("select * from BS_Notice where NoTitle=$1", title).Single();
@@ -491,7 +479,7 @@ public class AdminAreaTests
     public async Task Notices_DeleteTicked()
     {
         var b = site.Admin();
-        string t1 = Unique("公告"), t2 = Unique("公告");
+        string t1 = SiteFixture.Unique("公告"), t2 = SiteFixture.Unique("公告");
         Assert.True((await AddNotice(b, t1, "a")).Has($"添加公告成功[{t1}]"));
         Assert.True((await AddNotice(b, t2, "b")).Has($"添加公告成功[{t2}]"));
         var (list, r1) = await FindRow(b, await b.Get("Admin/BS_Notice.aspx"), t1);
@@ -506,7 +494,7 @@ public class AdminAreaTests
     {
         var b = site.Admin();
         Assert.True((await AddNotice(b, "", "x")).Has("请输入标题"));
-        string title = Unique("重复公告");
+        string title = SiteFixture.Unique("重复公告");
         Assert.True((await AddNotice(b, title, "x")).Has($"添加公告成功[{title}]"));
         Assert.True((await AddNotice(b, title, "y")).Has($"标题[{title}]已存在，不允許添加"));
         Assert.Equal(1L, site.Scalar("select count(*) from BS_Notice where NoTitle=$1", title));

@@ -16,7 +16,6 @@ public class CustomerTests
     static CustomerTests() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 
     static readonly Random random = new();
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
     static string NewPhone() => "137" + random.Next(10_000_000, 99_999_999);
     static string Ago(double days) => DateTime.Now.AddDays(-days).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
     const long AdminRole = 2015122400000008;
@@ -43,15 +42,6 @@ public class CustomerTests
         site.Exec("insert or ignore into CustomerFollowMark(CustFollMarkID,FollMarkName,State) values($1,'客户测试有意向','Y')", MarkID);
     }
 
-    // A second user (test data): a BS_Admin row of the given type with the admin role.
-    (string userId, long id) NewUser(string adminType = "saler")
-    {
-        long id = random.NextInt64(100_000_000, 999_999_999);
-        string userId = Unique("c");
-        site.Exec("insert into BS_Admin(ID,UserID,UserName,PassWord,State,AdminType) values($1,$2,$3,'x','Y',$4)", id, userId, Unique("销售"), adminType);
-        site.Exec("insert into BS_RoleMapUser(ID,UserID,RoleID,RoleType) values($1,$2,$3,'admin')", id, id, AdminRole);
-        return (userId, id);
-    }
 
     long AdminID => (long)site.Scalar("select ID from BS_Admin where UserID=$1", SiteFixture.AdminUserID);
 
@@ -61,7 +51,7 @@ public class CustomerTests
     async Task<Cust> AddCustomer(Browser b, long type = TypeA, long progress = ProgressA, long stage = StageA, string qq = "")
     {
         Lookups();
-        string name = Unique("客户"), phone = NewPhone();
+        string name = SiteFixture.Unique("客户"), phone = NewPhone();
         var form = await b.Post(await b.Get("Admin/MyCustomer.aspx"), "BtMenuAdd");
         var added = await b.Post(form, "BT_Add", new()
         {
@@ -96,7 +86,7 @@ public class CustomerTests
     [Fact]
     public async Task MyCustomer_AddCreatesCustomerWithFirstFollowRecord()
     {
-        var c = await AddCustomer(site.Admin(), qq: Unique("qq"));
+        var c = await AddCustomer(site.Admin(), qq: SiteFixture.Unique("qq"));
         var row = site.Rows("select * from Customer where CustomerID=$1", c.Id).Single();
         Assert.Equal((1L, 10L, 10L, 0L, "Y", "Y", AdminID), ((long)row["CustTrans"], (long)row["CurrentDays"], (long)row["CycleDays"],
             (long)row["DelayDays"], row["IsDayStart"], row["State"], (long)row["BelongUserID"]));
@@ -119,7 +109,7 @@ public class CustomerTests
             ["DDLTypeID_Add"] = TypeA.ToString(), ["DDLProductID_Add"] = ProductID.ToString(),
         };
         Assert.Contains("请输入客户姓名", (await admin.Post(form, "BT_Add", fields)).Html);
-        fields["TxtCustName_Add"] = Unique("无电话");
+        fields["TxtCustName_Add"] = SiteFixture.Unique("无电话");
         fields["TxtCustPhone_Add"] = "";
         Assert.Contains("请输入联系电话", (await admin.Post(form, "BT_Add", fields)).Html);
         fields["TxtCustPhone_Add"] = c.Phone;
@@ -130,7 +120,7 @@ public class CustomerTests
     [Fact]
     public async Task MyCustomer_ListAndSearchByDateTypeProgressStagePhone()
     {
-        var (saler, _) = NewUser();
+        var (saler, _) = site.NewUser();
         var admin = site.As(saler);
         var a = await AddCustomer(admin, TypeA, ProgressA, StageA);
         var b = await AddCustomer(admin, TypeB, ProgressB, StageB);
@@ -161,7 +151,7 @@ public class CustomerTests
         Assert.Contains("1990/05/06", edit.Html);
         // Edit asks for a QQ that add let go blank.
         Assert.Contains("请输入QQ/微信号码", (await admin.Post(edit, "BT_Edit", new() { ["TxtCustAddress_Edit"] = "新地址1号" })).Html);
-        string newName = Unique("改名"), newQQ = Unique("qq");
+        string newName = SiteFixture.Unique("改名"), newQQ = SiteFixture.Unique("qq");
         var saved = await admin.Post(edit, "BT_Edit", new() { ["TxtCustName_Edit"] = newName, ["TxtCustQQ_Edit"] = newQQ, ["DDLCustTypeID_Edit"] = TypeB.ToString() });
         Assert.Contains($"编辑客户资料成功[{newName}]", saved.Html);
         var row = site.Rows("select * from Customer where CustomerID=$1", c.Id).Single();
@@ -186,7 +176,7 @@ public class CustomerTests
     [Fact]
     public async Task Follow_ListsDueCustomersWithDelayedMarked()
     {
-        var (saler, _) = NewUser();
+        var (saler, _) = site.NewUser();
         var admin = site.As(saler);
         var due = await AddCustomer(admin);
         var delayed = await AddCustomer(admin);
@@ -282,7 +272,7 @@ public class CustomerTests
     public async Task All_ListAndSearchByEveryFilter()
     {
         var admin = site.Admin();
-        var (saler, salerId) = NewUser();
+        var (saler, salerId) = site.NewUser();
         var a = await AddCustomer(site.As(saler), TypeA, ProgressA, StageA);
         var b = await AddCustomer(site.As(saler), TypeB, ProgressB, StageB);
         string page = "Admin/AllCustomer.aspx", owner = salerId.ToString();
@@ -308,7 +298,7 @@ public class CustomerTests
     public async Task All_OpenEditAndChangeOwner()
     {
         var admin = site.Admin();
-        var (_, salerId) = NewUser();
+        var (_, salerId) = site.NewUser();
         var c = await AddCustomer(admin);
         site.Exec("update Customer set LastFollowDate=$1 where CustomerID=$2", Ago(3), c.Id);
         var list = await Search(admin, "Admin/AllCustomer.aspx", new() { ["TxtCustPhone_Find"] = c.Phone });
@@ -377,7 +367,7 @@ public class CustomerTests
     public async Task Safe_ListAndActivate()
     {
         var admin = site.Admin();
-        var (_, salerId) = NewUser();
+        var (_, salerId) = site.NewUser();
         var c = await SealedCustomer(admin);
         site.Exec("update Customer set LastFollowDate=$1,DelayDays=4,IsDayStart='N' where CustomerID=$2", Ago(30), c.Id);
         string page = "Admin/SafeCustomer.aspx";
@@ -402,7 +392,7 @@ public class CustomerTests
     public async Task Safe_SoftDeleteAndExport()
     {
         var admin = site.Admin();
-        var (saler, salerId) = NewUser();
+        var (saler, salerId) = site.NewUser();
         var c = await SealedCustomer(site.As(saler));
         var d = await SealedCustomer(site.As(saler));
         var list = await Search(admin, "Admin/SafeCustomer.aspx", new() { ["DDLUserID"] = salerId.ToString() });
@@ -425,7 +415,7 @@ public class CustomerTests
     public async Task View_ShowsDetailsAndHistory()
     {
         var admin = site.Admin();
-        var c = await AddCustomer(admin, qq: Unique("qq"));
+        var c = await AddCustomer(admin, qq: SiteFixture.Unique("qq"));
         var view = await site.Anonymous().Get($"Public/ViewCustomer.aspx?ID={c.Id}");
         Assert.True(view.Has(c.Name) && view.Has(c.Phone) && view.Has("客户测试来源") && view.Has("客户测试类型A") && view.Has("测试路8号"));
         Assert.True(view.Has("1990-05-06") && view.Has("10 (天)") && view.Has("客户测试有意向") && view.Has("新增客户"));
@@ -438,8 +428,8 @@ public class CustomerTests
     public async Task View_MasksPhoneAndQQForASalerWhoDoesNotOwnIt()
     {
         var admin = site.Admin();
-        var (saler, _) = NewUser();
-        var c = await AddCustomer(admin, qq: Unique("qq"));
+        var (saler, _) = site.NewUser();
+        var c = await AddCustomer(admin, qq: SiteFixture.Unique("qq"));
         var view = await site.As(saler).Get($"Public/ViewCustomer.aspx?ID={c.Id}");
         Assert.True(view.Has(c.Name));
         Assert.False(view.Has(c.Phone));
@@ -471,7 +461,7 @@ public class CustomerTests
     {
         var c = await AddCustomer(site.Admin());
         long id = random.NextInt64(100_000_000, 999_999_999);
-        string title = Unique("投诉");
+        string title = SiteFixture.Unique("投诉");
         site.Exec(@"insert into Complain(ComplainID,CustomerID,ComplainTitle,ComplainContent,State,CreateDate,ComplainDate,DisposeDate,CreateUserID,ComplainUserID,DisposeUserID)
                     values($1,$2,$3,'施工延误三天','Y',$4,'2026-03-04 10:00:00','2026-03-06 09:00:00',$5,$5,$5)", id, c.Id, title, Ago(1), AdminID);
         var view = await site.Anonymous().Get($"Public/ViewComplain.aspx?ID={id}");

@@ -11,7 +11,6 @@ public class LookupTests
     readonly SiteFixture site;
     public LookupTests(SiteFixture site) => this.site = site;
 
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
 
     // Opens the add form and submits it.
     async Task<WebPage> Add(Browser b, string page, Dictionary<string, string> fields)
@@ -58,7 +57,7 @@ public class LookupTests
         try
         {
             var b = site.Admin();
-            for (int i = 0; i < 4; i++) Assert.Contains("添加装修建材成功", (await Add(b, "HouseMaterial", new() { ["TxtGradeName"] = Unique("建材"), ["DDLState"] = "Y" })).Html);
+            for (int i = 0; i < 4; i++) Assert.Contains("添加装修建材成功", (await Add(b, "HouseMaterial", new() { ["TxtGradeName"] = SiteFixture.Unique("建材"), ["DDLState"] = "Y" })).Html);
             long total = (long)site.Scalar("select count(*) from HouseMaterial");
             var list = await b.Get("Admin/HouseMaterial.aspx");
             Assert.Contains("当前共有资料数：" + total, list.Html);
@@ -74,7 +73,7 @@ public class LookupTests
     public async Task Add_SavesNameAndState()
     {
         var b = site.Admin();
-        string name = Unique("来源");
+        string name = SiteFixture.Unique("来源");
         var form = await b.Post(await b.Get("Admin/CustomerFrom.aspx"), "Button1");
         Assert.False(form.Has("GridView1"));
         var added = await b.Post(form, "BT_Add", new() { ["TxtGradeName"] = " " + name + " ", ["DDLState"] = "N" });
@@ -90,12 +89,12 @@ public class LookupTests
     public async Task Add_RefusesEmptyLongTakenNameAndNoState()
     {
         var b = site.Admin();
-        string taken = Unique("来源");
+        string taken = SiteFixture.Unique("来源");
         await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = taken, ["DDLState"] = "Y" });
         Assert.Contains("请输入客户来源", (await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = "  ", ["DDLState"] = "Y" })).Html);
         Assert.Contains("客户来源不得大于20字", (await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = new string('长', 21), ["DDLState"] = "Y" })).Html);
         Assert.Contains($"客户来源[{taken}]已存在，不允许添加", (await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = taken, ["DDLState"] = "Y" })).Html);
-        string noState = Unique("来源");
+        string noState = SiteFixture.Unique("来源");
         Assert.Contains("状态值设定错误", (await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = noState })).Html);
         Assert.Equal(1L, site.Scalar("select count(*) from CustomerFrom where FromName=$1", taken));
         Assert.Equal(0L, site.Scalar("select count(*) from CustomerFrom where FromName=$1", noState));
@@ -105,7 +104,7 @@ public class LookupTests
     public async Task Edit_RenamesAndChangesState_RefusesTakenName()
     {
         var b = site.Admin();
-        string name = Unique("产品"), other = Unique("产品"), renamed = Unique("产品");
+        string name = SiteFixture.Unique("产品"), other = SiteFixture.Unique("产品"), renamed = SiteFixture.Unique("产品");
         await Add(b, "CustomerProduct", new() { ["TxtGradeName"] = name, ["DDLState"] = "Y" });
         await Add(b, "CustomerProduct", new() { ["TxtGradeName"] = other, ["DDLState"] = "Y" });
         var taken = await Edit(b, "CustomerProduct", name, new() { ["Name"] = other });
@@ -121,7 +120,7 @@ public class LookupTests
     public async Task Delete_AfterConfirm()
     {
         var b = site.Admin();
-        string name = Unique("户型");
+        string name = SiteFixture.Unique("户型");
         await Add(b, "HouseModel", new() { ["TxtGradeName"] = name, ["DDLState"] = "Y" });
         var (list, _) = await FindRow(b, "HouseModel", name);
         Assert.True(list.Has($"return confirm('你确认要删除房屋户型\"{name}\"吗?')"));
@@ -134,7 +133,7 @@ public class LookupTests
     public async Task CustomerType_AttributeIsAddedShownAndEdited()
     {
         var b = site.Admin();
-        string name = Unique("类型");
+        string name = SiteFixture.Unique("类型");
         Assert.Contains("添加客户类型成功", (await Add(b, "CustomerType", new() { ["TxtGradeName"] = name, ["DDLAttribute"] = "safe", ["DDLState"] = "Y" })).Html);
         Assert.Equal("safe", site.Scalar("select TypeAttribute from CustomerType where TypeName=$1", name));
         var (list, _) = await FindRow(b, "CustomerType", name);
@@ -148,7 +147,7 @@ public class LookupTests
     {
         var b = site.Admin();
         long max = (long)(site.Scalar("select max(FlowOrderID) from DecorateProgress") ?? 0L);
-        string a = Unique("进度"), c = Unique("进度");
+        string a = SiteFixture.Unique("进度"), c = SiteFixture.Unique("进度");
         string EndStage(string n) => (string)site.Scalar("select EndStage from DecorateProgress where DecorateProgressName=$1", n);
         await Add(b, "DecorateProgress", new() { ["TxtGradeName"] = a, ["TxtFlowOrderID"] = (max + 1).ToString(), ["DDLState"] = "Y" });
         Assert.Equal("Y", EndStage(a));
@@ -166,7 +165,7 @@ public class LookupTests
     {
         var b = site.Admin();
         long max = (long)(site.Scalar("select max(FlowOrderID) from FollowStage") ?? 0L);
-        string a = Unique("阶段"), c = Unique("阶段");
+        string a = SiteFixture.Unique("阶段"), c = SiteFixture.Unique("阶段");
         Task<WebPage> AddStage(string n, string order) => Add(b, "FollowStage", new() { ["TxtGradeName"] = n, ["TxtFlowOrderID"] = order, ["DDLState"] = "Y" });
         Assert.Contains("排序ID太大", (await AddStage(a, "12345")).Html);
         Assert.Contains("排序ID必须为数字", (await AddStage(a, "abc")).Html);
@@ -182,7 +181,7 @@ public class LookupTests
     public async Task Delete_InUseByActiveCustomer_IsRefused()
     {
         var b = site.Admin();
-        string from = Unique("来源"), property = Unique("性质");
+        string from = SiteFixture.Unique("来源"), property = SiteFixture.Unique("性质");
         await Add(b, "CustomerFrom", new() { ["TxtGradeName"] = from, ["DDLState"] = "Y" });
         await Add(b, "HouseProperty", new() { ["TxtGradeName"] = property, ["DDLState"] = "Y" });
         var fromID = site.Scalar("select CustFromID from CustomerFrom where FromName=$1", from);

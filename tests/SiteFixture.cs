@@ -76,7 +76,7 @@ public sealed class SiteFixture : IAsyncLifetime
     {
         if (run != null && !run.HasExited)
         {
-            Process.Start("kill", "-TERM -" + run.Id).WaitForExit();
+            Process.Start("bash", $"-c \"kill -TERM -- -{run.Id}\"").WaitForExit();
             run.WaitForExit(10000);
         }
         return Task.CompletedTask;
@@ -99,6 +99,18 @@ public sealed class SiteFixture : IAsyncLifetime
     }
 
     public Browser Admin() => As(AdminUserID);
+
+    public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
+
+    // A further user (test data): a BS_Admin row of the given type with the given role.
+    public (string userId, long id) NewUser(string adminType = "saler", long role = 2015122400000008)
+    {
+        string userId = Unique("u");
+        long id = Random.Shared.NextInt64(9000000000000000, 9999999999999999);
+        Exec("insert into BS_Admin(ID,UserID,UserName,PassWord,State,AdminType) values($1,$2,$3,'x','Y',$4)", id, userId, "测试" + userId, adminType);
+        Exec("insert into BS_RoleMapUser(ID,UserID,RoleID,RoleType) values($1,$2,$3,'admin')", id, id, role);
+        return (userId, id);
+    }
 
     SqliteCommand Command(SqliteConnection conn, string sql, object[] args)
     {

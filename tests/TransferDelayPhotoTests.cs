@@ -13,18 +13,8 @@ public class TransferDelayPhotoTests
     public TransferDelayPhotoTests(SiteFixture site) => this.site = site;
 
     static readonly Random random = new();
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
     const long FromID = 815000001, TypeID = 815000002, ProductID = 815000003, AdminRole = 2015122400000008;
 
-    // A second user (test data): a BS_Admin row of the given type with the admin role.
-    (string userId, long id) NewUser(string adminType = "saler")
-    {
-        long id = random.NextInt64(100_000_000, 999_999_999);
-        string userId = Unique("u");
-        site.Exec("insert into BS_Admin(ID,UserID,UserName,PassWord,State,AdminType) values($1,$2,$3,'x','Y',$4)", id, userId, Unique("销售"), adminType);
-        site.Exec("insert into BS_RoleMapUser(ID,UserID,RoleID,RoleType) values($1,$2,$3,'admin')", id, id, AdminRole);
-        return (userId, id);
-    }
 
     // A customer of the user, added through Admin/MyCustomer.aspx (lookup rows are test data).
     async Task<long> NewCustomer(Browser b, string name)
@@ -71,10 +61,10 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Transfer_TickedCustomersAreSentAndLeaveTheList()
     {
-        var (a, aId) = NewUser();
-        var (_, bId) = NewUser();
+        var (a, aId) = site.NewUser();
+        var (_, bId) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("转客"), c2 = Unique("转客"), note = Unique("离职交接");
+        string c1 = SiteFixture.Unique("转客"), c2 = SiteFixture.Unique("转客"), note = SiteFixture.Unique("离职交接");
         long id1 = await NewCustomer(sale, c1);
         await NewCustomer(sale, c2);
         var list = await sale.Get("Admin/TransMyCustomer.aspx");
@@ -95,12 +85,12 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Transfer_SalerSendsAllActiveCustomers()
     {
-        var (a, _) = NewUser();
-        var (_, bId) = NewUser();
+        var (a, _) = site.NewUser();
+        var (_, bId) = site.NewUser();
         var sale = site.As(a);
-        string note = Unique("全部转交");
-        await NewCustomer(sale, Unique("全转"));
-        await NewCustomer(sale, Unique("全转"));
+        string note = SiteFixture.Unique("全部转交");
+        await NewCustomer(sale, SiteFixture.Unique("全转"));
+        await NewCustomer(sale, SiteFixture.Unique("全转"));
         var panel = await sale.Post(await sale.Get("Admin/TransMyCustomer.aspx"), "BtMenuTransAll");
         Assert.Matches(@"LabCustCount"">2<", panel.Html);
         Assert.Contains("请输入转交说明内容", (await sale.Post(panel, "BT_Trans_P", new() { ["DDLUserID_P"] = bId.ToString() })).Html);
@@ -114,9 +104,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Receive_AcceptedCustomersBecomeTheReceivers()
     {
-        var (a, _) = NewUser();
-        var (b, bId) = NewUser();
-        string c1 = Unique("收客"), note = Unique("接收测试");
+        var (a, _) = site.NewUser();
+        var (b, bId) = site.NewUser();
+        string c1 = SiteFixture.Unique("收客"), note = SiteFixture.Unique("接收测试");
         long id1 = await NewCustomer(site.As(a), c1);
         await Transfer(site.As(a), bId, note, c1);
 
@@ -140,10 +130,10 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task TransferHistory_ListsSentAndReceived_SenderCancelsTickedCustomers()
     {
-        var (a, _) = NewUser();
-        var (b, bId) = NewUser();
+        var (a, _) = site.NewUser();
+        var (b, bId) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("史客"), c2 = Unique("史客"), note = Unique("转交记录");
+        string c1 = SiteFixture.Unique("史客"), c2 = SiteFixture.Unique("史客"), note = SiteFixture.Unique("转交记录");
         long id1 = await NewCustomer(sale, c1);
         await NewCustomer(sale, c2);
         await Transfer(sale, bId, note, c1, c2);
@@ -168,10 +158,10 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task CancelledTransfer_ChangesNoOwner()
     {
-        var (a, aId) = NewUser();
-        var (b, bId) = NewUser();
+        var (a, aId) = site.NewUser();
+        var (b, bId) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("撤客"), note = Unique("撤回");
+        string c1 = SiteFixture.Unique("撤客"), note = SiteFixture.Unique("撤回");
         long id1 = await NewCustomer(sale, c1);
         await Transfer(sale, bId, note, c1);
         var list = await sale.Get("Admin/HistoryTrans.aspx");
@@ -186,9 +176,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Delay_TickedCustomersAskForDays_OrAll_ChecksRefuseMissingDaysOrNote()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("延客"), c2 = Unique("延客"), note = Unique("客户出差");
+        string c1 = SiteFixture.Unique("延客"), c2 = SiteFixture.Unique("延客"), note = SiteFixture.Unique("客户出差");
         long id1 = await NewCustomer(sale, c1);
         await NewCustomer(sale, c2);
         var list = await sale.Get("Admin/DelayMyCustomer.aspx");
@@ -201,7 +191,7 @@ public class TransferDelayPhotoTests
         Assert.Equal((5L, "N"), ((long)dd["DelayDays"], dd["CheckState"]));
         Assert.Equal(id1, site.Scalar("select ItemID from ChangeSetItem where ChangeSetID=$1", dd["DelayDayID"]));
 
-        string allNote = Unique("全部延期");
+        string allNote = SiteFixture.Unique("全部延期");
         var panel = await sale.Post(await sale.Get("Admin/DelayMyCustomer.aspx"), "BtMenuTransAll");
         Assert.Matches(@"LabCustCount"">2<", panel.Html);
         Assert.Contains("请输入延期天数", (await sale.Post(panel, "BT_Trans_P", new() { ["TxtCustomerTransName_P"] = allNote })).Html);
@@ -221,9 +211,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task SignOff_ApprovedDelayGrowsEveryActiveCustomersCycle()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("签客"), note = Unique("签核通过");
+        string c1 = SiteFixture.Unique("签客"), note = SiteFixture.Unique("签核通过");
         long id1 = await NewCustomer(sale, c1);
         await Delay(sale, "5", note, c1);
         long days = (long)site.Scalar("select CurrentDays from Customer where CustomerID=$1", id1);
@@ -244,9 +234,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task SignOff_RejectNeedsARemarkAndChangesNoCycle()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("拒客"), note = Unique("签核拒绝");
+        string c1 = SiteFixture.Unique("拒客"), note = SiteFixture.Unique("签核拒绝");
         long id1 = await NewCustomer(sale, c1);
         await Delay(sale, "7", note, c1);
         var before = site.Rows("select CurrentDays,DelayDays,CustTrans from Customer where CustomerID=$1", id1).Single();
@@ -266,9 +256,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task DelayHistory_ListsMine_CancelsTickedCustomers()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("撤延"), c2 = Unique("撤延"), note = Unique("延期记录");
+        string c1 = SiteFixture.Unique("撤延"), c2 = SiteFixture.Unique("撤延"), note = SiteFixture.Unique("延期记录");
         long id1 = await NewCustomer(sale, c1);
         await NewCustomer(sale, c2);
         await Delay(sale, "4", note, c1, c2);
@@ -330,9 +320,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Photos_UploadThumbnailGalleryAndDelete()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("照客"), detail = Unique("客厅");
+        string c1 = SiteFixture.Unique("照客"), detail = SiteFixture.Unique("客厅");
         long id1 = await NewCustomer(sale, c1);
         Assert.Contains($"添加客户照片成功[{c1}]", (await Upload(sale, c1, "room.png", Png(400, 300), detail)).Html);
         var photo = site.Rows("select CustPhoID,PhotoFileName,PhotoThumbName from CustomerPhoto where CustomerID=$1", id1).Single();
@@ -364,9 +354,9 @@ public class TransferDelayPhotoTests
     [Fact]
     public async Task Photos_WrongTypeIsRefused()
     {
-        var (a, _) = NewUser();
+        var (a, _) = site.NewUser();
         var sale = site.As(a);
-        string c1 = Unique("型客");
+        string c1 = SiteFixture.Unique("型客");
         long id1 = await NewCustomer(sale, c1);
         Assert.Contains("图片格式不正确", (await Upload(sale, c1, "a.txt", "not a picture"u8.ToArray(), "说明")).Html);
         Assert.Contains("图片格式不正确", (await Upload(sale, c1, "x.jpg", "not a picture"u8.ToArray(), "说明")).Html);
