@@ -89,6 +89,7 @@ public class AdminAreaTests
         var page = await site.As(user).Get("Admin/index.aspx?PageCode=1");
         Assert.True(page.Has("测试" + user));
         Assert.Contains("Images/Face/default5.png", page.Html);
+        Assert.Equal(200, (await site.Anonymous().Get(Regex.Match(page.Html, @"nav-user-photo"" src=""([^""]+)""").Groups[1].Value)).Status);
         Assert.Contains("LoginOut.aspx", page.Html);
         Assert.Contains("function ChangeMsgClass", page.Html);
         Assert.Contains(@"<li class=""active open""><a href=""http://127.0.0.1", page.Html);
@@ -470,7 +471,7 @@ public class AdminAreaTests
         // delete the row
         (list, tr) = await FindRow(b, await b.Get("Admin/BS_Notice.aspx"), title2);
         page = await b.PostBack(list, "GridView1", $"Delete${RowIndex(tr, "Delete")}");
-        Assert.True(page.Has("刪除一个公告成功["));
+        Assert.True(page.Has($"刪除一个公告成功[{title2}]"));
         Assert.Equal(0L, site.Scalar("select count(*) from BS_Notice where ID=$1", id));
         Assert.True((await site.Anonymous().Get($"Public/ViewNotice.aspx?ID={id}")).Has("请求的数据不存在"));
     }

@@ -348,6 +348,8 @@ public class CustomerTests
         Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
         Assert.DoesNotContain(other.Phone, xls.Html);
         Assert.DoesNotContain("<form", xls.Html);
+        xls = await admin.Post(await Search(admin, "Admin/AllCustomer.aspx", new() { ["TxtCustPhone_Find"] = c.Phone }), "BtExport");
+        Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
     }
 
     // ---------------- SafeCustomer ----------------

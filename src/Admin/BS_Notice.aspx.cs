@@ -235,14 +235,14 @@ namespace Elrorex
 
                 // The title is read after the delete but before the rebind, because ShowData
                 // changes which row sits at this index.
-                string NoTitle = GridView1.Rows[e.RowIndex].Cells[1].Text.ToString();
+                string NoTitle = ((HyperLink)GridView1.Rows[e.RowIndex].Cells[1].FindControl("HyperLink1")).Text.ToString();
                 GridView1.EditIndex = -1;
                 ShowData();
                 LabMsg.Text = "刪除一个公告成功[" + NoTitle + "]";
             }
             catch
             {
-                LabMsg.Text = "刪除一个公告失败[" + GridView1.Rows[e.RowIndex].Cells[1].Text.ToString() + "]";
+                LabMsg.Text = "刪除一个公告失败[" + ((HyperLink)GridView1.Rows[e.RowIndex].Cells[1].FindControl("HyperLink1")).Text.ToString() + "]";
                 //红色提示框
                 Page.ClientScript.RegisterStartupScript(Page.GetType(), "", "ChangeMsgClass('Danger')", true);
             }

@@ -255,7 +255,7 @@ namespace Elrorex.App_Code
                                             INNER JOIN CustomerFollow cfw on cfw.CustomerID=c.CustomerID and cfw.CFTrans=c.CustTrans
                                             LEFT JOIN DecorateProgress d on d.DecorateProgressID=cfw.CFDecorateProgress AND d.State='Y'
                                             LEFT JOIN FollowStage fs on fs.FollowStageID=cfw.CFStage AND fs.State='Y'
-                                         WHERE c.State='Y' and c.CustName like '%{0}%' ", CustPhone, TypeAttribute);
+                                         WHERE c.State='Y' and c.CustPhone like '%{0}%' ", CustPhone, TypeAttribute);
                     if (CustomerType != "ALL")
                     {
                         str.AppendFormat(" and ct.CustomerTypeID={0} ", CustomerType);
