@@ -235,7 +235,6 @@ namespace ELROREX
             }
             else
             {
-                strPassWord = cf.md5(strPassWord, 32);
                 try
                 {
                     StringBuilder Sqlstr = new StringBuilder();
@@ -251,7 +250,7 @@ namespace ELROREX
                         ReturnValue = false;
                         strErr = "该账号不允许登陆";
                     }
-                    else if (dt.Rows[0][2].ToString() != strPassWord)
+                    else if (!cf.PasswordCheck(strPassWord, dt.Rows[0][2].ToString()))
                     {
                         ReturnValue = false;
                         strErr = "该账号密码错误";

@@ -60,6 +60,16 @@ public class AdminAreaTests
         var page = await site.Anonymous().Get("Admin/index.aspx");
         Assert.True(page.Has("请登陆系统"));
         Assert.False(page.Has("当前共有"));
+
+        // another user's id and login time, without the site's signature or with it altered
+        var (user, _) = site.NewUser("admin");
+        var signed = site.As(user).Cookies.GetCookies(new Uri(site.BaseUrl))["talnorex_B04_Ad"].Value;
+        foreach (var value in new[] { signed[..signed.IndexOf("&Sign=")], signed[..^1] + (signed[^1] == '0' ? '1' : '0') })
+        {
+            var b = site.Anonymous();
+            b.Cookies.Add(new Uri(site.BaseUrl), new Cookie("talnorex_B04_Ad", value));
+            Assert.True((await b.Get("Admin/index.aspx")).Has("请登陆系统"));
+        }
     }
 
     [Fact]
@@ -76,7 +86,7 @@ public class AdminAreaTests
     {
         var (user, _) = site.NewUser("admin");
         var b = site.Anonymous();
-        b.Cookies.Add(new Uri(site.BaseUrl), new Cookie("talnorex_B04_Ad", $"AdminUserID={user}&UserLoginTime=2001-01-01 00:00:00"));
+        b.Cookies.Add(new Uri(site.BaseUrl), site.LoginCookie(user, "2001-01-01 00:00:00"));
         Assert.True((await b.Get("Admin/index.aspx")).Has("授权超时,或已在其他地方登陆,请重新登陆"));
     }
 
@@ -150,7 +160,7 @@ public class AdminAreaTests
         var page = await AddUser(b, new() { ["TxtUserID"] = user, ["TxtUserName"] = "新用户", ["TxtPassWord"] = "p1", ["DDLState"] = "Y", ["DDLAdminType"] = "checker" });
         Assert.True(page.Has($"添加用户账号成功[{user}]"));
         var row = site.Rows("select * from BS_Admin where UserID=$1", user).Single();
-        Assert.Equal(Md5("p1"), row["PassWord"]);
+        Assert.True(SiteFixture.PasswordMatches((string)row["PassWord"], "p1"));
         Assert.Equal("checker", row["AdminType"]);
         Assert.StartsWith("1900-01-01", row["LoginDate"].ToString());
 
@@ -160,12 +170,13 @@ public class AdminAreaTests
         int i = RowIndex(tr);
         var edit = await b.PostBack(list, "GridView1", $"Edit${i}");
         string nameBox = Regex.Match(edit.Html, @"name=""([^""]*GridView1\$ctl\d+\$ctl\d+)""").Groups[1].Value;
-        page = await b.PostBack(edit, UpdateTarget(edit), "", new() { [nameBox] = "改名", ["DDLState"] = "N", ["DDLAdminType_GV"] = "saler", ["DDLRoleName"] = role.ToString() });
+        page = await b.PostBack(edit, UpdateTarget(edit), "", new() { [nameBox] = "改名", ["TxtPassWord"] = "p2", ["DDLState"] = "N", ["DDLAdminType_GV"] = "saler", ["DDLRoleName"] = role.ToString() });
         Assert.True(page.Has($"编辑用户账号成功[{user}]"));
         row = site.Rows("select * from BS_Admin where UserID=$1", user).Single();
         Assert.Equal("改名", row["UserName"]);
         Assert.Equal("N", row["State"]);
         Assert.Equal("saler", row["AdminType"]);
+        Assert.True(SiteFixture.PasswordMatches((string)row["PassWord"], "p2"));
         Assert.Equal(role, (long)site.Scalar("select RoleID from BS_RoleMapUser where UserID=$1", row["ID"]));
 
         // delete
@@ -253,9 +264,10 @@ public class AdminAreaTests
         var b = site.As(user);
         var page = await b.Get("Admin/Setting.aspx");
         Assert.Contains($"value=\"{user}\"", page.Html);
-        page = await b.Post(page, "BT_Add", new() { ["TxtUserName"] = "张三丰" });
+        page = await b.Post(page, "BT_Add", new() { ["TxtUserName"] = "张三丰", ["TxtPassWord"] = "n3w" });
         Assert.True(page.Has("设置个人资料成功"));
         Assert.Equal("张三丰", site.Scalar("select UserName from BS_Admin where UserID=$1", user));
+        Assert.True(SiteFixture.PasswordMatches((string)site.Scalar("select PassWord from BS_Admin where UserID=$1", user), "n3w"));
 
         page = await b.Post(page, "BT_Add", null, ("FacePhoto_Edit", "face.png", Png));
         Assert.True(page.Has("设置个人资料成功"));
@@ -387,6 +399,27 @@ public class AdminAreaTests
     }
 
     [Fact]
+    public async Task Roles_RightsSavedAtTheSameTime_EveryMappingGetsItsOwnID()
+    {
+        // one browser (and so one ASP.NET session, which runs its requests one at a time) a role
+        var forms = new List<(Browser b, long role, WebPage form)>();
+        for (int n = 0; n < 4; n++)
+        {
+            var b = site.Admin();
+            string name = SiteFixture.Unique("并发组");
+            await AddRole(b, name);
+            var (list, tr) = await FindRow(b, await b.Get("Admin/BS_Role.aspx"), name);
+            forms.Add((b, (long)site.Scalar("select ID from BS_Role where RoleName=$1", name), await b.Post(list, "BtMenuEdit", new() { [CheckBoxName(tr)] = "on" })));
+        }
+        var ticks = Regex.Matches(forms[0].form.Html, @"name=""([^""]*GridView2[^""]*CheckSelect)""").ToDictionary(m => WebUtility.HtmlDecode(m.Groups[1].Value), _ => "on");
+        Assert.True(ticks.Count > 20);
+        var saved = await Task.WhenAll(forms.Select(f => f.b.Post(f.form, "BT_Edit", new(ticks))));
+        Assert.All(saved, p => Assert.True(p.Has("编辑权限组成功")));
+        foreach (var (_, role, _) in forms)
+            Assert.Equal((long)ticks.Count, site.Scalar("select count(*) from BS_RoleMapMenu where RoleID=$1", role));
+    }
+
+    [Fact]
     public async Task Roles_DeleteUnused()
     {
         var b = site.Admin();
@@ -413,6 +446,9 @@ public class AdminAreaTests
         int i = RowIndex(tr);
         var edit = await b.PostBack(list, "GridView1", $"Edit${i}");
         Assert.True((await b.PostBack(edit, UpdateTarget(edit), "", new() { ["TxtRoleName"] = "系统管理员" })).Has("权限组[系统管理员]重复，编辑失败"));
+        var rights = await b.Post(list, "BtMenuEdit", new() { [CheckBoxName(tr)] = "on" });
+        Assert.True((await b.Post(rights, "BT_Edit", new() { ["TxtRoleName_Edit"] = "系统管理员" })).Has("权限组[系统管理员]重复，编辑失败"));
+        Assert.Equal(name, site.Scalar("select RoleName from BS_Role where RoleName=$1", name));
 
         var page = await b.Get("Admin/BS_Role.aspx");
         Assert.True((await b.Post(page, "BtMenuEdit")).Has("请勾选需要修改的数据"));

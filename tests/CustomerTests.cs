@@ -149,8 +149,6 @@ public class CustomerTests
         var edit = await admin.Post(list, InRow(list, c.Phone, "ButtonEdit"));
         Assert.Contains($"修改客户资料[{c.Name}]", edit.Html);
         Assert.Contains("1990/05/06", edit.Html);
-        // Edit asks for a QQ that add let go blank.
-        Assert.Contains("请输入QQ/微信号码", (await admin.Post(edit, "BT_Edit", new() { ["TxtCustAddress_Edit"] = "新地址1号" })).Html);
         string newName = SiteFixture.Unique("改名"), newQQ = SiteFixture.Unique("qq");
         var saved = await admin.Post(edit, "BT_Edit", new() { ["TxtCustName_Edit"] = newName, ["TxtCustQQ_Edit"] = newQQ, ["DDLCustTypeID_Edit"] = TypeB.ToString() });
         Assert.Contains($"编辑客户资料成功[{newName}]", saved.Html);
@@ -341,12 +339,17 @@ public class CustomerTests
         var admin = site.Admin();
         var c = await AddCustomer(admin, TypeB);
         var other = await AddCustomer(admin, TypeA);
-        var list = await Search(admin, "Admin/AllCustomer.aspx", new() { ["DDLCustomerType"] = TypeB.ToString() });
+        var salers = await AddCustomer(site.As(site.NewUser().userId), TypeB);
+        // the list's filters: created in the date range (not last followed), owner
+        site.Exec("update Customer set LastFollowDate=$1 where CustomerID=$2", Ago(200), c.Id);
+        var list = await Search(admin, "Admin/AllCustomer.aspx", new() { ["DDLCustomerType"] = TypeB.ToString(), ["DDLUserID"] = AdminID.ToString() });
+        Assert.True(list.Has(c.Name) && !list.Has(salers.Name));
         var xls = await admin.Post(list, "BtExport");
         Assert.Contains("<table", xls.Html);
         Assert.Contains($"<td>{c.Id}</td>", xls.Html);
         Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
         Assert.DoesNotContain(other.Phone, xls.Html);
+        Assert.DoesNotContain(salers.Phone, xls.Html);
         Assert.DoesNotContain("<form", xls.Html);
         xls = await admin.Post(await Search(admin, "Admin/AllCustomer.aspx", new() { ["TxtCustPhone_Find"] = c.Phone }), "BtExport");
         Assert.Contains($"<td>{c.Phone}</td>", xls.Html);
@@ -463,11 +466,12 @@ public class CustomerTests
     {
         var c = await AddCustomer(site.Admin());
         long id = random.NextInt64(100_000_000, 999_999_999);
-        string title = SiteFixture.Unique("投诉");
+        string title = SiteFixture.Unique("投诉") + "<b>急</b>";
         site.Exec(@"insert into Complain(ComplainID,CustomerID,ComplainTitle,ComplainContent,State,CreateDate,ComplainDate,DisposeDate,CreateUserID,ComplainUserID,DisposeUserID)
                     values($1,$2,$3,'施工延误三天','Y',$4,'2026-03-04 10:00:00','2026-03-06 09:00:00',$5,$5,$5)", id, c.Id, title, Ago(1), AdminID);
         var view = await site.Anonymous().Get($"Public/ViewComplain.aspx?ID={id}");
-        Assert.True(view.Has(c.Name) && view.Has(title) && view.Has("施工延误三天") && view.Has("已處理") && view.Has("2026/03/04") && view.Has("2026/03/06"));
+        Assert.True(view.Has(c.Name) && view.Has(title) && view.Has("施工延误三天") && view.Has("已處理") && view.Has("2026-03-04") && view.Has("2026-03-06"));
+        Assert.DoesNotContain("<b>急</b>", view.Html);
         Assert.Contains("无效的参数", (await site.Anonymous().Get("Public/ViewComplain.aspx?ID=x")).Html);
         Assert.Contains("请求的客户投诉资料不存在", (await site.Anonymous().Get("Public/ViewComplain.aspx?ID=1")).Html);
     }

@@ -76,8 +76,9 @@ public class LoginAndRegisterTests
         Assert.EndsWith("/regsiter/Register.aspx", page.Url);
         Assert.Empty(page.Alerts);
         var admin = Assert.Single(site.Rows("select ID,UserName,Password,State,AdminType,Question,Answer from BS_Admin where UserID=$1", userId));
-        Assert.Equal(("系统管理员", Md5("Abc123"), "Y", "admin", "宠物名", Md5("旺财")),
-            ((string)admin["UserName"], (string)admin["Password"], (string)admin["State"], (string)admin["AdminType"], (string)admin["Question"], (string)admin["Answer"]));
+        Assert.Equal(("系统管理员", "Y", "admin", "宠物名", Md5("旺财")),
+            ((string)admin["UserName"], (string)admin["State"], (string)admin["AdminType"], (string)admin["Question"], (string)admin["Answer"]));
+        Assert.True(SiteFixture.PasswordMatches((string)admin["Password"], "Abc123"));
         var role = Assert.Single(site.Rows("select RoleID,RoleType from BS_RoleMapUser where UserID=$1", admin["ID"].ToString()));
         Assert.Equal("2015122400000008", role["RoleID"].ToString());
         Assert.Equal("admin", role["RoleType"]);
@@ -91,7 +92,7 @@ public class LoginAndRegisterTests
         Assert.Contains("用户名已存在！", page.Alerts);
         Assert.Equal(admins, site.Scalar("select count(*) from BS_Admin"));
         Assert.Equal(maps, site.Scalar("select count(*) from BS_RoleMapUser"));
-        Assert.Equal(Md5(SiteFixture.AdminPassword), site.Scalar("select Password from BS_Admin where UserID=$1", SiteFixture.AdminUserID));
+        Assert.True(SiteFixture.PasswordMatches((string)site.Scalar("select Password from BS_Admin where UserID=$1", SiteFixture.AdminUserID), SiteFixture.AdminPassword));
     }
 
     [Fact]
@@ -135,6 +136,6 @@ public class LoginAndRegisterTests
         var page = await browser.Post(panel, "btnUpdate", new() { ["txtt_pass"] = "New456", ["txtt_pass2"] = "New456" });
         Assert.EndsWith("/regsiter/RPComplete.aspx", page.Url);
         Assert.True(page.Has("重设密码成功"));
-        Assert.Equal(Md5("New456"), site.Scalar("select Password from BS_Admin where UserID=$1", userId));
+        Assert.True(SiteFixture.PasswordMatches((string)site.Scalar("select Password from BS_Admin where UserID=$1", userId), "New456"));
     }
 }

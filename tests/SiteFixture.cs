@@ -4,6 +4,8 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -94,11 +96,23 @@ public sealed class SiteFixture : IAsyncLifetime
             Exec("update BS_Admin set LoginDate=$1 where UserID=$2", loginDate, userId);
         }
         var browser = Anonymous();
-        browser.Cookies.Add(new Uri(BaseUrl), new Cookie("talnorex_B04_Ad", $"AdminUserID={userId}&UserLoginTime={loginDate[..19]}"));
+        browser.Cookies.Add(new Uri(BaseUrl), LoginCookie(userId, loginDate[..19]));
         return browser;
     }
 
+    // Login's cookie values, signed with the key that run.sh keeps in DATA/cookie.key, as AccessRight.SetCookies signs them.
+    public Cookie LoginCookie(string userId, string loginTime)
+    {
+        string values = $"AdminUserID={userId}&UserLoginTime={loginTime}";
+        var key = Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(DataDir, "cookie.key")));
+        return new Cookie("talnorex_B04_Ad", values + "&Sign=" + Convert.ToHexString(HMACSHA256.HashData(key, Encoding.UTF8.GetBytes("talnorex_B04_Ad&" + values))));
+    }
+
     public Browser Admin() => As(AdminUserID);
+
+    // Whether a stored password is password's salted hash as CheckFunction.PasswordHash writes it: 16 characters of salt, then PBKDF2.
+    public static bool PasswordMatches(string stored, string password) => stored.Length == 48 &&
+        Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(stored[..16]), 10000, HashAlgorithmName.SHA1, 24)) == stored[16..];
 
     public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
 

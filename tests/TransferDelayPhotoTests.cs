@@ -273,6 +273,13 @@ public class TransferDelayPhotoTests
         Assert.Equal("N", site.Scalar("select CheckState from DelayDay where DelayDayName=$1", note));
         await sale.Post(once, "BT_UnApply", new() { [InRow(once, c2, "CheckSelect")] = "on" });
         Assert.Equal("C", site.Scalar("select CheckState from DelayDay where DelayDayName=$1", note));
+
+        // a request whose customers are no longer active still opens, with no customer rows
+        site.Exec("update Customer set State='N' where CustName in ($1,$2)", c1, c2);
+        list = await sale.Get("Admin/HistoryDelayDay.aspx");
+        open = await sale.Post(list, InRow(list, note, "BtOpen"));
+        Assert.Contains("明细资料(可勾选对应客户取消延期申请)", open.Html);
+        Assert.False(open.Has(c1) || open.Has("操作失败"));
     }
 
     // A w x h PNG picture, written by hand (no imaging library on the test side).

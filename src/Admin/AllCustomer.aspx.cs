@@ -788,6 +788,8 @@ namespace Elrorex
             string decorateProgress = DDLDecorateProgress.SelectedValue.ToString();
             string followStage = DDLFollowStage.SelectedValue.ToString();
             string custPhone = TxtCustPhone_Find.Text.ToString();
+            string tmpuid = DDLUserID.SelectedValue.ToString();
+            string IsDayStart = DDLIsDayStart.SelectedValue.ToString();
             custPhone = cf.InitString(custPhone);
 
             if (custType != "ALL")
@@ -806,10 +808,23 @@ namespace Elrorex
             string sdate = TxtStartDate.Text.ToString();
             string edate = TxtEndDate.Text.ToString() + " 23:59:59";
 
-            string cdate=null;
+            //与列表相同的条件：建档日期、归属及周期状态
+            string cdate=" 1=1 ";
             if (cf.IsDate(sdate) && cf.IsDate(edate))
             {
-                cdate = String.Format(" c.LastFollowDate>='{0}' and c.LastFollowDate<='{1}' ",SqlDateText(sdate),SqlDateText(edate));
+                cdate += String.Format(" and c.CreateDate>='{0}' and c.CreateDate<='{1}' ",SqlDateText(sdate),SqlDateText(edate));
+            }
+            if (tmpuid != "ALL")
+            {
+                cdate += " and c.BelongUserID=" + SqlIdText(tmpuid) + " ";
+            }
+            if (IsDayStart == "Y")
+            {
+                cdate += " and c.IsDayStart='Y' ";
+            }
+            else if (IsDayStart == "N")
+            {
+                cdate += " and c.IsDayStart='N' ";
             }
 
             GridView2.DataSource = at.ExportExcelTable(scope, custType, decorateProgress, followStage, custPhone, "normal",cdate);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -48,7 +49,7 @@ namespace Elrorex
             try
             {
                 dateStart = dateStart + " 00:00:00.000";
-                dateEnd = dateEnd + " 23:59:59.999";
+                dateEnd = dateEnd + " 23:59:59.997";
                 StringBuilder SqlText = new StringBuilder();
                 SqlText.AppendFormat(@"select ct.CustomerTransID,ct.CustomerTransName,Convert(Varchar,ct.CreateDate,120) as CreateDate,a.UserName,
                                         case ct.CheckState when 'Y' then '已接收' when 'C' then '已取消' when 'R' then '已拒绝' else '未处理' end as CheckState,
@@ -137,19 +138,26 @@ namespace Elrorex
                                 SqlText.Clear();
                                 SqlText.AppendFormat("select CustTrans+1 from Customer where CustomerID={0}", CustomerID);
                                 SqlDataReader DReader = db.ExcuteReader(SqlText.ToString());
-                                while (DReader.Read())
+                                try
                                 {
-                                    NewTrans = long.Parse(DReader[0].ToString());
+                                    while (DReader.Read())
+                                    {
+                                        NewTrans = long.Parse(DReader[0].ToString());
+                                    }
                                 }
-                                DReader.Close();
-                                //单条转交
+                                finally
+                                {
+                                    DReader.Close();
+                                }
+                                //单条转交：明细、客户与跟进记录同在一个事务中写入
+                                List<string> SqlList = new List<string>();
                                 SqlText.Clear();
                                 SqlText.AppendFormat(" update ChangeSetItem set State='N',EditDate='" + NowTimeTrans + "' where ID={0} ", ID);
-                                db.ExcuteCommandSql(SqlText.ToString());
+                                SqlList.Add(SqlText.ToString());
                                 //修改客户信息
                                 SqlText.Clear();
                                 SqlText.AppendFormat(" update Customer set BelongUserID={1},CustTrans={2},LastFollowDate='{3}',CurrentDays=CycleDays,DelayDays=0 where CustomerID={0} ", CustomerID, AdminID, NewTrans, NowTimeTrans);
-                                db.ExcuteCommandSql(SqlText.ToString());
+                                SqlList.Add(SqlText.ToString());
                                 //跟进记录
                                 SqlText.Clear();
                                 SqlText.AppendFormat(@"INSERT INTO CustomerFollow
@@ -159,7 +167,11 @@ namespace Elrorex
                                                      {0},CustomerID,{1},CFFollowType,CFHouseModel,CFDecorateProgress
                                                      ,CFProperty,CFStage,CFType,'接收客户,来自({5})','TRAN',{2}
                                                   FROM CustomerFollow WHERE CustomerID={3} and CFTrans={4} ", at.AutoNewStrID(), NewTrans, AdminID, CustomerID, NewTrans - 1, AdminName);
-                                db.ExcuteCommandSql(SqlText.ToString());
+                                SqlList.Add(SqlText.ToString());
+                                if (db.ExecuteSqlTran(SqlList) == 0)
+                                {
+                                    throw new Exception("");
+                                }
                                 RowCountAcceptOK++;
                             }
 

@@ -49,7 +49,7 @@ namespace Elrorex
             try
             {
                 dateStart = dateStart + " 00:00:00.000";
-                dateEnd = dateEnd + " 23:59:59.999";
+                dateEnd = dateEnd + " 23:59:59.997";
                 StringBuilder SqlText = new StringBuilder();
                 SqlText.AppendFormat(@"select dd.DelayDayID,dd.DelayDayName,Convert(Varchar,dd.CreateDate,120) as CreateDate,a.UserName,
                                             case dd.CheckState when 'Y' then '已签核' when 'C' then '已取消' when 'R' then '已拒绝' else '未处理' end as CheckState,

@@ -387,8 +387,7 @@ namespace Elrorex
 
                     com.ExecuteNonQuery();
 
-                    // The connection is closed only on success; if ExecuteNonQuery throws, control
-                    // goes straight to the catch.
+                    // If ExecuteNonQuery throws, the catch closes the connection.
                     db.SqlConnClose();
 
                     LabMsg.Text= "添加公告成功[" + NoTitle + "]";
@@ -401,6 +400,7 @@ namespace Elrorex
                 }
                 catch (Exception ex)
                 {
+                    db.SqlConnClose();
                     LabMsg.Text = "添加公告失败[" + NoTitle + "]" + ex.Message.ToString();
                     //红色提示框
                     Page.ClientScript.RegisterStartupScript(Page.GetType(), "", "ChangeMsgClass('Danger')", true);
@@ -560,9 +560,10 @@ namespace Elrorex
                 boolcheck = false;
                 strcheck = "标题不得大于50字";
             }
-            else if (IsExistNotice("select top 1 id from BS_Notice where ID<>@ID and NoTitle=@NoTitle ",
+            else if (IsExistNotice("select top 1 id from BS_Notice where ID<>@ID and NoTitle=@NoTitle and State='Y' and ShowType=@ShowType ",
                 new SqlParameter("@ID", SqlDbType.VarChar) { Value = PID },
-                new SqlParameter("@NoTitle", SqlDbType.VarChar) { Value = NoTitle }))
+                new SqlParameter("@NoTitle", SqlDbType.VarChar) { Value = NoTitle },
+                new SqlParameter("@ShowType", SqlDbType.VarChar) { Value = ShowName }))
             {
                 boolcheck = false;
                 strcheck = "标题[" + NoTitle + "]重复，编辑失败";
@@ -637,6 +638,7 @@ namespace Elrorex
                 }
                 catch (Exception ex)
                 {
+                    db.SqlConnClose();
                     LabMsg.Text = "编辑公告失败[" + NoTitle + "]" + ex.Message.ToString();
                     //红色提示框
                     Page.ClientScript.RegisterStartupScript(Page.GetType(), "", "ChangeMsgClass('Danger')", true);

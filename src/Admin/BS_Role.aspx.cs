@@ -5,6 +5,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
+using System.Data.SqlClient;
 using System.Text;
 
 
@@ -543,6 +544,12 @@ namespace Elrorex
                 {
                     MyFlag = false;
                     Msg = "权限组不得大于20字";
+                }
+                else if (db.IsExistInTable("select top 1 id from BS_Role where ID<>@ID and RoleName=@RoleName ",
+                    new SqlParameter("@ID", MyID), new SqlParameter("@RoleName", RoleName)))
+                {
+                    MyFlag = false;
+                    Msg = "权限组[" + RoleName + "]重复，编辑失败";
                 }
             }//RoleName
 

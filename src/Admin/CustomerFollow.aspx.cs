@@ -240,21 +240,27 @@ namespace Elrorex
                                     INNER JOIN CustomerFollow cf on cf.CustomerID=c.CustomerID and cf.CFTrans=c.CustTrans
                                  WHERE c.CustomerID={0} and ba.UserID='{1}' and c.State='Y' ", ID, ar.SessionAdmin());
             SqlDataReader dr = db.ExcuteReader(strSql.ToString());
-            while (dr.Read())
+            try
             {
-                LabCustName.Text = dr["CustName"].ToString();
-                LabCustomerID.Text = dr["CustomerID"].ToString();
-                LabCustPhone.Text = dr["CustPhone"].ToString();
-                LabCustQQ.Text = dr["CustQQ"].ToString();
-                DDLCustomerFollowType_Add.SelectedValue = dr["CFFollowType"].ToString();
-                DDLDecorateProgress_Add.SelectedValue = dr["CFDecorateProgress"].ToString();
-                DDLFollowStage_Add.SelectedValue = dr["CFStage"].ToString();
-                DDLHouseModel_Add.SelectedValue = dr["CFHouseModel"].ToString();
-                DDLHouseProperty_Add.SelectedValue = dr["CFProperty"].ToString();
-                DDLTypeID_Add.SelectedValue = dr["CFType"].ToString();
-                TxtAmount_Add.Text = dr["Amount"].ToString();
+                while (dr.Read())
+                {
+                    LabCustName.Text = dr["CustName"].ToString();
+                    LabCustomerID.Text = dr["CustomerID"].ToString();
+                    LabCustPhone.Text = dr["CustPhone"].ToString();
+                    LabCustQQ.Text = dr["CustQQ"].ToString();
+                    DDLCustomerFollowType_Add.SelectedValue = dr["CFFollowType"].ToString();
+                    DDLDecorateProgress_Add.SelectedValue = dr["CFDecorateProgress"].ToString();
+                    DDLFollowStage_Add.SelectedValue = dr["CFStage"].ToString();
+                    DDLHouseModel_Add.SelectedValue = dr["CFHouseModel"].ToString();
+                    DDLHouseProperty_Add.SelectedValue = dr["CFProperty"].ToString();
+                    DDLTypeID_Add.SelectedValue = dr["CFType"].ToString();
+                    TxtAmount_Add.Text = dr["Amount"].ToString();
+                }
             }
-            dr.Close();
+            finally
+            {
+                dr.Close();
+            }
 
             strSql.Clear();
             strSql.AppendFormat(@"  SELECT cf.FromName,ct.TypeName,
@@ -361,10 +367,12 @@ namespace Elrorex
                         CustTrans = 1;
                     }
 
+                    //客户与跟进记录同在一个事务中写入
+                    List<string> listSql = new List<string>();
                     strSql.Clear();
                     strSql.AppendFormat(@" update Customer set CustTrans={0},CustTypeID={1} ,LastFollowDate='{2}',Amount={3},DelayDays=0,CurrentDays=CycleDays ", CustTrans, CFType_Add, n, Amount_Add);
                     strSql.AppendFormat(@" where CustomerID={0}", ID);
-                    db.ExcuteCommandSql(strSql.ToString());
+                    listSql.Add(strSql.ToString());
 
                     strSql.Clear();
                     strSql.AppendFormat(@"INSERT INTO CustomerFollow
@@ -379,7 +387,11 @@ namespace Elrorex
                                         {6},{7},
                                         {8},'{9}','{10}',
                                         {11},{12}) ", at.AutoNewStrID(), ID, CustTrans, CFFollowType_Add, CFHouseModel_Add, CFProgress_Add, CFProperty_Add, CFStage_Add, CFType_Add, CFOther_Add, "FOLL", AdminID, CFMark_Add);
-                    db.ExcuteCommandSql(strSql.ToString());
+                    listSql.Add(strSql.ToString());
+                    if (db.ExecuteSqlTran(listSql) == 0)
+                    {
+                        throw new Exception("");
+                    }
 
                     LabMsg.Text = "联系跟进资料保存成功[" + LabCustName.Text.ToString() + "]";
                     TxtCFOther_Add.Text = "";

@@ -54,7 +54,7 @@ namespace Elrorex
                 else
                 {
                     DateStart = DateStart + " 00:00:00.000";
-                    DateEnd = DateEnd + " 23:59:59.999";
+                    DateEnd = DateEnd + " 23:59:59.997";
                     string CustName = TxtCustName_Find.Text.ToString();
                     CustName = cf.InitString(CustName);
                     StringBuilder strb = new StringBuilder();

@@ -32,7 +32,7 @@ namespace Elrorex
 
         protected bool DeletePhotoSuccess()
         {
-            string id = Request.Form["cpid"].ToString();
+            string id = Request.Form["cpid"];
             System.Text.StringBuilder strb = new System.Text.StringBuilder();
             bool flag = false;
             long photoID;

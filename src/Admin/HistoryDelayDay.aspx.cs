@@ -51,10 +51,10 @@ namespace Elrorex
             try
             {
                 // The times are appended so that BETWEEN covers the whole end day. For example,
-                // 2024-01-10 runs through 23:59:59.999, which SQL Server datetime rounds to the
-                // next midnight.
+                // 2024-01-10 runs through 23:59:59.997, the last moment SQL Server datetime holds
+                // before the next midnight.
                 StartForShow += " 00:00:00.000";
-                EndForShow += " 23:59:59.999";
+                EndForShow += " 23:59:59.997";
 
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat(@"select dd.DelayDayID,dd.DelayDayName,Convert(Varchar,dd.CreateDate,120) as CreateDate,a.UserName,dd.DelayDays,
@@ -282,16 +282,17 @@ namespace Elrorex
             // A ChangeDate cell shorter than 10 characters (e.g. a blank rendered as "&nbsp;") is
             // treated as not yet signed off.
             LabChangeDate.Text = GridView1.Rows[RowIndexID].Cells[3].Text.Length<10?"<未签核>":GridView1.Rows[RowIndexID].Cells[3].Text.ToString();
-            // dt.Rows[0] assumes at least one detail row. If the request has no active customer or
-            // belongs to another user, the query returns nothing and this throws.
-            LabChangeUser.Text = dt.Rows[0]["ChangeUserName"].ToString();
+            // If the request has no active customer or belongs to another user, the query returns
+            // nothing and the details read from an empty row show blank.
+            DataRow dr = dt.Rows.Count > 0 ? dt.Rows[0] : dt.NewRow();
+            LabChangeUser.Text = dr["ChangeUserName"].ToString();
             LabCheckState.Text = GridView1.Rows[RowIndexID].Cells[2].Text.ToString();
-            LabDelayDays.Text = dt.Rows[0]["DelayDays"].ToString();
-            LabChangeRemark.Text = dt.Rows[0]["ChangeRemark"].ToString();
+            LabDelayDays.Text = dr["DelayDays"].ToString();
+            LabChangeRemark.Text = dr["ChangeRemark"].ToString();
 
             // The cancel panel is shown only while the request is still unprocessed; 'Y', 'C' and
             // 'R' are final states here.
-            if (dt.Rows[0]["CheckState"].ToString() == "Y" || dt.Rows[0]["CheckState"].ToString() == "C" || dt.Rows[0]["CheckState"].ToString() == "R")
+            if (dr["CheckState"].ToString() == "Y" || dr["CheckState"].ToString() == "C" || dr["CheckState"].ToString() == "R")
             {
                 PanelApply.Visible = false;
             }

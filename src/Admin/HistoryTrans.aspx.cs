@@ -60,7 +60,7 @@ namespace Elrorex
             try
             {
                 DateStart += " 00:00:00.000";
-                DateEnd += " 23:59:59.999";
+                DateEnd += " 23:59:59.997";
                 UserInfo userInfo = ar.GetUserInfo();
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.AppendFormat(@"select ct.CustomerTransID,ct.CustomerTransName,Convert(Varchar,ct.CreateDate,120) as CreateDate,a.UserName,

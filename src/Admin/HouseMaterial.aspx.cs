@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Data.SqlClient;
 using Elrorex.App_Code;
 
 namespace Elrorex
@@ -77,7 +78,8 @@ namespace Elrorex
             { bSuccess = false; strMsg = "请输入装修建材"; }
             else if (GradeName.Length > 20)
             { bSuccess = false; strMsg = "装修建材不得大于20字"; }
-            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialID<>'" + intID + "' and HouseMaterialName='" + GradeName + "' "))
+            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialID<>@ID and HouseMaterialName=@Name ",
+                new SqlParameter("@ID", intID), new SqlParameter("@Name", GradeName)))
             { bSuccess = false; strMsg = "装修建材[" + GradeName + "]重复，编辑失败"; }
             if (bSuccess && myState != "Y" && myState != "N")
             { bSuccess = false; strMsg = "状态值设定错误"; }
@@ -87,9 +89,8 @@ namespace Elrorex
                 try
                 {
                     //编辑资料
-                    string str = " update HouseMaterial set HouseMaterialName='" + GradeName + "',State='" + myState
-                            + "' where HouseMaterialID='" + intID + "' ";
-                    db.ExcuteCommandSql(str);
+                    string str = " update HouseMaterial set HouseMaterialName=@Name,State=@State where HouseMaterialID=@ID ";
+                    db.ExcuteCommandSql(str, new SqlParameter("@Name", GradeName), new SqlParameter("@State", myState), new SqlParameter("@ID", intID));
                     GridView1.EditIndex = -1;
                     ShowData();
                     LabMsg.Text = "编辑装修建材成功[" + GradeName + "]";
@@ -193,7 +194,7 @@ namespace Elrorex
             { bSuccess = false; strMsg = "请输入装修建材"; }
             else if (GradeName.Length > 20)
             { bSuccess = false; strMsg = "装修建材不得大于20字"; }
-            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialName='" + GradeName + "' "))
+            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialName=@Name ", new SqlParameter("@Name", GradeName)))
             { bSuccess = false; strMsg = "装修建材[" + GradeName + "]已存在，不允许添加"; }
             if (bSuccess && myState != "Y" && myState != "N")
             { bSuccess = false; strMsg = "状态值设定错误"; }
@@ -203,10 +204,10 @@ namespace Elrorex
                 try
                 {
                     StringBuilder sb = new StringBuilder();
-                    sb.AppendFormat(@" insert into HouseMaterial(HouseMaterialID,HouseMaterialName,State,CreateUserID) 
-                                    values({0},'{1}','{2}','{3}') ", at.AutoNewStrID(), GradeName,
-                                    myState, ar.GetIDByUserID("admin"));
-                    db.ExcuteCommandSql(sb.ToString());
+                    sb.Append(@" insert into HouseMaterial(HouseMaterialID,HouseMaterialName,State,CreateUserID) 
+                                    values(@ID,@Name,@State,@CreateUserID) ");
+                    db.ExcuteCommandSql(sb.ToString(), new SqlParameter("@ID", at.AutoNewStrID()), new SqlParameter("@Name", GradeName),
+                                    new SqlParameter("@State", myState), new SqlParameter("@CreateUserID", ar.GetIDByUserID("admin")));
                     LabMsg.Text = "添加装修建材成功[" + GradeName + "]";
                     TxtGradeName.Text = "";
                     DDLState.Text = "";

@@ -500,6 +500,8 @@ namespace Elrorex
                     Int64 custID = at.AutoNewStrID();
                     Int32 cycleDays = ar.SiteCycleDays();
 
+                    //客户与开发记录同在一个事务中写入
+                    List<string> listSql = new List<string>();
                     StringBuilder sbSql = new StringBuilder();
                     sbSql.AppendFormat(
                        @" insert into Customer(CustomerID,CustTrans
@@ -514,7 +516,7 @@ namespace Elrorex
                     sbSql.AppendFormat(" ,'{0}',{1} ", txtQQ, employeeID);
                     sbSql.AppendFormat(" ,{0},{1} ", employeeID, cycleDays);
                     sbSql.AppendFormat(" ,{0},{1},'{2}',{3},'Y') ", 0, employeeID, txtBirth, cycleDays);
-                    db.ExcuteCommandSql(sbSql.ToString());
+                    listSql.Add(sbSql.ToString());
 
                     //插入开发记录
                     sbSql.Clear();
@@ -528,7 +530,11 @@ namespace Elrorex
                     sbSql.AppendFormat(" ,{0},{1} ", ddlDecorateProgress, ddlHouseProperty);
                     sbSql.AppendFormat(" ,{0},{1},'{2}' ", ddlFollowStage, ddlTypeID, txtOther);
                     sbSql.AppendFormat(" ,'{0}',{1},{2}) ", "ADD", employeeID, ddlFollowMark);
-                    db.ExcuteCommandSql(sbSql.ToString());
+                    listSql.Add(sbSql.ToString());
+                    if (db.ExecuteSqlTran(listSql) == 0)
+                    {
+                        throw new Exception("");
+                    }
 
 
 
@@ -692,8 +698,7 @@ namespace Elrorex
             {
                 if (txtQQ == "")
                 {
-                    checkData = false;
-                    checkString = "请输入QQ/微信号码";
+                    //可不填，与添加时相同
                 }
                 else if (txtQQ.Length > 50)
                 {
@@ -725,6 +730,14 @@ namespace Elrorex
                 }
             }
 
+            //只能编辑自己的客户
+            if (checkData && !db.IsExistInTable("select top 1 c.CustomerID from Customer c inner join BS_Admin ba on ba.ID=c.BelongUserID where c.CustomerID=@ID and ba.UserID=@UserID and c.State='Y' ",
+                new SqlParameter("@ID", customerID), new SqlParameter("@UserID", ar.SessionAdmin())))
+            {
+                checkData = false;
+                checkString = "客户资料不存在或不属于当前用户，无法编辑";
+            }
+
             //============================================================================
             if (checkData)
             {
@@ -750,7 +763,8 @@ namespace Elrorex
                     }
 
 
-                    //修改
+                    //修改：客户与开发记录同在一个事务中写入
+                    List<string> listSql = new List<string>();
                     sbSql.Clear();
                     sbSql.AppendFormat(
                        @" update Customer set CustTrans={10}
@@ -761,7 +775,7 @@ namespace Elrorex
                                             ,EditDate='{8}',CustBirth='{9}' ",
                        txtCustName, txtCustAddress, ddlFromID, ddlTypeID, ddlProductID, txtPhone, txtQQ, employeeID,custTime,txtBirth,CustTrans);
                     sbSql.AppendFormat(" where CustomerID={0}", customerID);
-                    db.ExcuteCommandSql(sbSql.ToString());
+                    listSql.Add(sbSql.ToString());
 
                     //插入开发记录
                     sbSql.Clear();
@@ -775,7 +789,11 @@ namespace Elrorex
                                       FROM CustomerFollow WHERE CustomerID={4} and CFTrans={5} ",
                         at.AutoNewStrID(), CustTrans, "修改客户基础资料", employeeID, customerID, CustTrans - 1,ddlTypeID);
 
-                    db.ExcuteCommandSql(sbSql.ToString());
+                    listSql.Add(sbSql.ToString());
+                    if (db.ExecuteSqlTran(listSql) == 0)
+                    {
+                        throw new Exception("");
+                    }
 
 
                     //操作成功

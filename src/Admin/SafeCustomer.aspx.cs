@@ -339,11 +339,17 @@ namespace Elrorex
                     StringBuilder sb = new StringBuilder();
                     sb.AppendFormat("select CustTrans+1 from Customer where CustomerID={0}", lCustomerID);
                     SqlDataReader dr = db.ExcuteReader(sb.ToString());
-                    while (dr.Read())
+                    try
                     {
-                        lCustTrans = long.Parse(dr[0].ToString());
+                        while (dr.Read())
+                        {
+                            lCustTrans = long.Parse(dr[0].ToString());
+                        }
                     }
-                    dr.Close();
+                    finally
+                    {
+                        dr.Close();
+                    }
                     if (lCustTrans == 0)
                     {
                         lCustTrans = 1;

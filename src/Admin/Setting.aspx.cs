@@ -116,7 +116,7 @@ namespace Elrorex
                 }
                 else
                 {
-                    PassWord = cf.md5(PassWord, 32);
+                    PassWord = cf.PasswordHash(PassWord);
                 }
             }
 
@@ -241,26 +241,32 @@ namespace Elrorex
             {
                 string strCheck = " select isnull(Answer,'') as Answer from BS_Admin where ID=" + ID + " ";
                 SqlDataReader dr = db.ExcuteReader(strCheck);
-                while (dr.Read())
+                try
                 {
-                    if (dr[0].ToString() != "")
+                    while (dr.Read())
                     {
-                        if (AnswerOld == "")
+                        if (dr[0].ToString() != "")
                         {
-                            IsVal = false;
-                            Msg = "请输入旧答案";
-                        }
-                        else
-                        {
-                            if (cf.md5(AnswerOld,32) != dr[0].ToString())
+                            if (AnswerOld == "")
                             {
                                 IsVal = false;
-                                Msg = "输入旧答案错误";
+                                Msg = "请输入旧答案";
+                            }
+                            else
+                            {
+                                if (cf.md5(AnswerOld,32) != dr[0].ToString())
+                                {
+                                    IsVal = false;
+                                    Msg = "输入旧答案错误";
+                                }
                             }
                         }
                     }
                 }
-                dr.Close();
+                finally
+                {
+                    dr.Close();
+                }
             }
 
             //数据更新

@@ -380,8 +380,8 @@ namespace Elrorex
                         FROM BS_Admin
                         WHERE State='Y'
                         ORDER BY AdminType,UserName";
-            // "N" is passed as the first item, and the transfer handlers treat an empty
-            // SelectedValue as "no salesperson chosen".
+            // With "N" BindDDLBySql inserts no first item, so the list holds only the users and
+            // one of them is always chosen; SelectedValue is empty only when no user is active.
             db.BindDDLBySql(DDLUserID_C, "N", "ID", "UserName", StrSql);
         }
 

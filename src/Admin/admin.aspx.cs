@@ -111,15 +111,15 @@ namespace Elrorex
                 }
                 else
                 {
-                    passWord = cf.md5(passWord, 32);
+                    passWord = cf.PasswordHash(passWord);
                 }
             }
 
             if (OK && state != "Y")
             {
-                string sqlTemp = @"select count(*) from BS_Admin where State='Y'";
-                DataTable dtTemp = db.SqlDataTable(sqlTemp);
-                if (dtTemp.Rows.Count > 0 && Convert.ToInt32(dtTemp.Rows[0][0].ToString()) < 2)
+                string sqlTemp = @"select count(*) from BS_Admin where State='Y' and ID<>@ID";
+                DataTable dtTemp = db.SqlDataTable(sqlTemp, new SqlParameter("@ID", id));
+                if (dtTemp.Rows.Count > 0 && Convert.ToInt32(dtTemp.Rows[0][0].ToString()) < 1)
                 {
                     OK = false; msg = "当前仅有一个用户账号，不允许状态设为N";
                 }
@@ -327,7 +327,7 @@ namespace Elrorex
                 }
                 else
                 {
-                    passWord = cf.md5(passWord, 32);
+                    passWord = cf.PasswordHash(passWord);
                 }
             }
 
@@ -377,6 +377,7 @@ namespace Elrorex
                 }
                 catch (Exception ex)
                 {
+                    db.SqlConnClose();
                     LabMsg.Text = "添加用户账号失败[" + userID + "]" + ex.Message.ToString();
                     Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "", "ChangeMsgClass('Danger')", true);
                 }

@@ -4,6 +4,8 @@ using System.Data;
 using System.Web;
 using System.Web.Security;
 using System.Data.SqlClient;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Elrorex.App_Code
 {
@@ -26,6 +28,10 @@ namespace Elrorex.App_Code
         /// </summary>
         public string RegServer = System.Configuration.ConfigurationManager.AppSettings["RegServer"];
         /// <summary>
+        /// 登陆Cookie的签名密钥
+        /// </summary>
+        public string CookieKey = System.Configuration.ConfigurationManager.AppSettings["CookieKey"];
+        /// <summary>
         /// 当前系统类型 -用于校验的验证码
         /// </summary>
         public string SysType = "B04";
@@ -37,20 +43,27 @@ namespace Elrorex.App_Code
         public string SiteName()
         {
             string SN = "talnorex CRM";
+            SqlDataReader tmpdr = null;
             try
             {
                 string str = "select ConfigValue from BS_Config where ConfigCode='C012'";
-                SqlDataReader tmpdr = db.ExcuteReader(str);
+                tmpdr = db.ExcuteReader(str);
                 while (tmpdr.Read())
                 {
                     SN = tmpdr[0].ToString() == "N" ? SN : tmpdr[0].ToString();
                 }
-                tmpdr.Close();
                 return SN;
             }
             catch
             {
                 return SN;
+            }
+            finally
+            {
+                if (tmpdr != null)
+                {
+                    tmpdr.Close();
+                }
             }
         }
         /// <summary>
@@ -80,7 +93,30 @@ namespace Elrorex.App_Code
                     LoginCookie.Values.Add(kv.Key, kv.Value);
                 }
             }
+            LoginCookie.Values.Add("Sign", CookieSign(LoginCookie));
             HttpContext.Current.Response.AppendCookie(LoginCookie);
+        }
+        /// <summary>
+        /// Cookie 签名：以密钥对Cookie名称及各项值做 HMAC，客户端无法改写
+        /// </summary>
+        protected string CookieSign(HttpCookie LoginCookie)
+        {
+            StringBuilder sb = new StringBuilder(LoginCookie.Name);
+            foreach (string key in LoginCookie.Values.AllKeys)
+            {
+                if (key != "Sign")
+                {
+                    sb.Append("&" + key + "=" + LoginCookie.Values[key]);
+                }
+            }
+            if (string.IsNullOrEmpty(CookieKey))
+            {
+                throw new Exception("未设定CookieKey");
+            }
+            using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(CookieKey)))
+            {
+                return BitConverter.ToString(hmac.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()))).Replace("-", "");
+            }
         }
         //清除指定的cookie
         public void ClearCookie()
@@ -97,7 +133,8 @@ namespace Elrorex.App_Code
         {
             try
             {
-                return HttpContext.Current.Request.Cookies["talnorex_B04_Ad"].Values["AdminUserID"].ToString().Replace("'", "");
+                HttpCookie LoginCookie = HttpContext.Current.Request.Cookies["talnorex_B04_Ad"];
+                return LoginCookie.Values["Sign"] == CookieSign(LoginCookie) ? LoginCookie.Values["AdminUserID"].ToString().Replace("'", "") : "";
             }
             catch
             {
@@ -113,7 +150,8 @@ namespace Elrorex.App_Code
         {
             try
             {
-                return HttpContext.Current.Request.Cookies["talnorex_A15_Tea"].Values["TeaUserID"].ToString().Replace("'", "");
+                HttpCookie LoginCookie = HttpContext.Current.Request.Cookies["talnorex_A15_Tea"];
+                return LoginCookie.Values["Sign"] == CookieSign(LoginCookie) ? LoginCookie.Values["TeaUserID"].ToString().Replace("'", "") : "";
             }
             catch
             {
@@ -129,7 +167,8 @@ namespace Elrorex.App_Code
         {
             try
             {
-                return HttpContext.Current.Request.Cookies["talnorex_A15_Stu"].Values["StuUserID"].ToString().Replace("'", "");
+                HttpCookie LoginCookie = HttpContext.Current.Request.Cookies["talnorex_A15_Stu"];
+                return LoginCookie.Values["Sign"] == CookieSign(LoginCookie) ? LoginCookie.Values["StuUserID"].ToString().Replace("'", "") : "";
             }
             catch
             {
@@ -462,11 +501,17 @@ namespace Elrorex.App_Code
             int num = 10;
             string sql = "select ConfigValue from BS_Config where ConfigCode='C011'";
             SqlDataReader tmpdr = db.ExcuteReader(sql.ToString());
-            while (tmpdr.Read())
+            try
             {
-                num = Convert.ToInt32(tmpdr[0].ToString());
+                while (tmpdr.Read())
+                {
+                    num = Convert.ToInt32(tmpdr[0].ToString());
+                }
             }
-            tmpdr.Close();
+            finally
+            {
+                tmpdr.Close();
+            }
             return num;
         }
         /// <summary>
@@ -478,11 +523,17 @@ namespace Elrorex.App_Code
             int num = 10;
             string sql = "select ConfigValue from BS_Config where ConfigCode='C013'";
             SqlDataReader tmpdr = db.ExcuteReader(sql.ToString());
-            while (tmpdr.Read())
+            try
             {
-                num = Convert.ToInt32(tmpdr[0].ToString());
+                while (tmpdr.Read())
+                {
+                    num = Convert.ToInt32(tmpdr[0].ToString());
+                }
             }
-            tmpdr.Close();
+            finally
+            {
+                tmpdr.Close();
+            }
             return num;
         }
         /// <summary>

@@ -18,6 +18,7 @@ namespace Elrorex.App_Code
     {
         ClassDatabase db = new ClassDatabase();
         CheckFunction cf = new CheckFunction();
+        static readonly object NewIDLock = new object();
         public string TranSex(string str)
         {
             string result = "参数错误";
@@ -69,40 +70,44 @@ namespace Elrorex.App_Code
         /// <returns></returns>
         public long AutoNewStrID()
         {
-            int strTIme = int.Parse(string.Format("{0:yyyyMMdd}", System.DateTime.Now.AddMinutes(-10)));
-            string str = " select StrDate,IntDate from BS_CreateNewID ";
-            int num = 0;
-            long strId = 100000000;
-            SqlDataReader tmpdr = db.ExcuteReader(str);
-            while (tmpdr.Read())
+            //读取、加一、写回须一气完成，同时生成的ID才不会重复
+            lock (NewIDLock)
             {
-                if (int.Parse(tmpdr[0].ToString()) == strTIme)
+                int strTIme = int.Parse(string.Format("{0:yyyyMMdd}", System.DateTime.Now.AddMinutes(-10)));
+                string str = " select StrDate,IntDate from BS_CreateNewID ";
+                int num = 0;
+                long strId = 100000000;
+                SqlDataReader tmpdr = db.ExcuteReader(str);
+                while (tmpdr.Read())
                 {
-                    num = int.Parse(tmpdr[1].ToString()) + 1;
+                    if (int.Parse(tmpdr[0].ToString()) == strTIme)
+                    {
+                        num = int.Parse(tmpdr[1].ToString()) + 1;
+                    }
+                    else
+                    {
+                        num = 1;
+                    }
+                }
+                tmpdr.Close();
+                strId += num;
+                strId = long.Parse(strTIme.ToString()+strId.ToString().Substring(strId.ToString().Length-8,8));
+
+                if (num == 1)
+                {
+                    db.ExcuteCommandSql(
+                        "update BS_CreateNewID set StrDate='" + strTIme + "' , IntDate =" + num + ", CurValue='" + strId + "' "
+                        );
                 }
                 else
                 {
-                    num = 1;
-                }
-            }
-            tmpdr.Close();
-            strId += num;
-            strId = long.Parse(strTIme.ToString()+strId.ToString().Substring(strId.ToString().Length-8,8));
-
-            if (num == 1)
-            {
-                db.ExcuteCommandSql(
-                    "update BS_CreateNewID set StrDate='" + strTIme + "' , IntDate =" + num + ", CurValue='" + strId + "' "
+                    db.ExcuteCommandSql(
+                        "update BS_CreateNewID set IntDate =" + num + ", CurValue='" + strId + "' "
                     );
-            }
-            else
-            {
-                db.ExcuteCommandSql(
-                    "update BS_CreateNewID set IntDate =" + num + ", CurValue='" + strId + "' "
-                );
 
+                }
+                return strId;
             }
-            return strId;
         }
         //模拟Excel导出
         public void ExportExcelFromGridView(string filename, System.Web.UI.WebControls.GridView ToExcelGrid)
@@ -256,6 +261,10 @@ namespace Elrorex.App_Code
                                             LEFT JOIN DecorateProgress d on d.DecorateProgressID=cfw.CFDecorateProgress AND d.State='Y'
                                             LEFT JOIN FollowStage fs on fs.FollowStageID=cfw.CFStage AND fs.State='Y'
                                          WHERE c.State='Y' and c.CustPhone like '%{0}%' ", CustPhone, TypeAttribute);
+                    if (!String.IsNullOrEmpty(SqlStr))
+                    {
+                        str.AppendFormat(" and {0} ", SqlStr);
+                    }
                     if (CustomerType != "ALL")
                     {
                         str.AppendFormat(" and ct.CustomerTypeID={0} ", CustomerType);
@@ -282,7 +291,7 @@ namespace Elrorex.App_Code
             }
             catch
             {
-                return null;
+                throw;
             }
         }
 

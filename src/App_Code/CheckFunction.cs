@@ -112,6 +112,41 @@ namespace Elrorex.App_Code
             }
         }
         /// <summary>
+        /// 密码加盐散列(PBKDF2)：16位盐 + 32位散列，共48字
+        /// </summary>
+        /// <param name="str">密码</param>
+        /// <returns></returns>
+        public string PasswordHash(string str)
+        {
+            byte[] salt = new byte[12];
+            using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(salt);
+            }
+            return Convert.ToBase64String(salt) + PasswordHash(str, salt);
+        }
+        private string PasswordHash(string str, byte[] salt)
+        {
+            using (System.Security.Cryptography.Rfc2898DeriveBytes pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(str, salt, 10000))
+            {
+                return Convert.ToBase64String(pbkdf2.GetBytes(24));
+            }
+        }
+        /// <summary>
+        /// 核对密码；旧账号的32位MD5密码照旧核对
+        /// </summary>
+        /// <param name="str">输入的密码</param>
+        /// <param name="stored">存储的密码</param>
+        /// <returns></returns>
+        public bool PasswordCheck(string str, string stored)
+        {
+            if (stored.Length == 32)
+            {
+                return md5(str, 32) == stored;
+            }
+            return stored.Length == 48 && PasswordHash(str, Convert.FromBase64String(stored.Substring(0, 16))) == stored.Substring(16);
+        }
+        /// <summary>
         /// 是否为格式化后的 日期
         /// </summary>
         /// <param name="strDate"></param>

@@ -62,23 +62,31 @@ namespace Elrorex.App_Code
             }
         }
         //返回自定义语句读取的DataTable结果
-        public DataTable SqlDataTable(string Sql)
+        public DataTable SqlDataTable(string Sql, params SqlParameter[] Parms)
         {
             DataTable dt = new DataTable();
             SqlConnOpen();  //调用数据库连接
-            SqlDataAdapter sda = new SqlDataAdapter(Sql, SqlConn);
-            sda.Fill(dt);
-            SqlConnClose();
+            try
+            {
+                SqlDataAdapter sda = new SqlDataAdapter(Sql, SqlConn);
+                sda.SelectCommand.Parameters.AddRange(Parms);
+                sda.Fill(dt);
+            }
+            finally
+            {
+                SqlConnClose();
+            }
             return dt;
         }
 
         #region 执行命令
         //===============   执行命令   ===============
         //执行命令
-        public void ExcuteCommandSql(string Sql)
+        public void ExcuteCommandSql(string Sql, params SqlParameter[] Parms)
         {
             SqlConnOpen();  //调用数据库连接
             SqlComm = new SqlCommand(Sql, SqlConn);
+            SqlComm.Parameters.AddRange(Parms);
             try
             {
                 SqlComm.ExecuteNonQuery();
@@ -87,8 +95,11 @@ namespace Elrorex.App_Code
             {
                 throw new Exception(e.Message);
             }
-            SqlComm.Dispose();
-            SqlConnClose();  //调用数据库关闭
+            finally
+            {
+                SqlComm.Dispose();
+                SqlConnClose();  //调用数据库关闭
+            }
         }
         #endregion
         #region BindDDL
@@ -98,20 +109,27 @@ namespace Elrorex.App_Code
         {
             ArrayList Fields = new ArrayList();
             SqlConnOpen();  //调用数据库连接
+            SqlDataReader kk = null;
             try
             {
-                SqlDataReader kk = ExcuteReader(Sql);
+                kk = ExcuteReader(Sql);
                 while (kk.Read())
                 {
                     Fields.Add(kk[0].ToString());
                 }
-                kk.Close();
             }
             catch (Exception e)
             {
                 throw new Exception(e.Message);
             }
-            SqlConnClose();
+            finally
+            {
+                if (kk != null)
+                {
+                    kk.Close();
+                }
+                SqlConnClose();
+            }
             return Fields;
         }
 
@@ -198,13 +216,20 @@ namespace Elrorex.App_Code
             }
         }
         //检查指定记录是否存在
-        public bool IsExistInTable(string Sql)
+        public bool IsExistInTable(string Sql, params SqlParameter[] Parms)
         {
             DataTable kk = new DataTable();
             SqlConnOpen();//打开连接
-            SqlDataAdapter SQLAD = new SqlDataAdapter(Sql, SqlConn);
-            SQLAD.Fill(kk);
-            SqlConnClose();//关闭连接
+            try
+            {
+                SqlDataAdapter SQLAD = new SqlDataAdapter(Sql, SqlConn);
+                SQLAD.SelectCommand.Parameters.AddRange(Parms);
+                SQLAD.Fill(kk);
+            }
+            finally
+            {
+                SqlConnClose();//关闭连接
+            }
             if (kk.Rows.Count >= 1)
             {
                 return true;

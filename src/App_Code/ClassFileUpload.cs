@@ -8,7 +8,12 @@ namespace Elrorex.App_Code
     /// </summary>
     public static class ClassFileUpload
     {
-        public static System.Collections.Generic.Dictionary<string, string> UploadFileInfo { get; set; }
+        // 按请求保存，同时上传的用户互不覆盖
+        public static System.Collections.Generic.Dictionary<string, string> UploadFileInfo
+        {
+            get { return (System.Collections.Generic.Dictionary<string, string>)HttpContext.Current.Items["UploadFileInfo"]; }
+            set { HttpContext.Current.Items["UploadFileInfo"] = value; }
+        }
 
         /// <summary>
         /// 上传文件
@@ -58,9 +63,10 @@ namespace Elrorex.App_Code
                             {
                                 System.IO.Directory.CreateDirectory(HttpContext.Current.Server.MapPath(sSavePath));
                             }
-                            System.IO.FileStream oSaveFileStream = new System.IO.FileStream(HttpContext.Current.Server.MapPath(sSavePath + sPostFileName), System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                            oSaveFileStream.Write(fileByteArray, 0, fileByteArray.Length);
-                            oSaveFileStream.Close();
+                            using (System.IO.FileStream oSaveFileStream = new System.IO.FileStream(HttpContext.Current.Server.MapPath(sSavePath + sPostFileName), System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                            {
+                                oSaveFileStream.Write(fileByteArray, 0, fileByteArray.Length);
+                            }
                             UploadFileInfo =
                                 new System.Collections.Generic.Dictionary<string, string>() 
                                 { 
@@ -116,9 +122,9 @@ namespace Elrorex.App_Code
                 appPath = "";
             }
             var port = ":" + System.Web.HttpContext.Current.Request.Url.Port.ToString();
-            if (port == ":80 ")
+            if (port == ":80")
             {
-                port = " ";
+                port = "";
             }
             return "http://" + HttpContext.Current.Request.Url.Host + port + appPath + "/";
         }

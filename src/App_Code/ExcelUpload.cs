@@ -19,14 +19,15 @@ namespace Elrorex.App_Code
         public DataSet GetDataSetFromExcel(System.Web.UI.WebControls.FileUpload fuExcel, out string msg)
         {
             DataSet ds = new DataSet();
-            msg = Upload(fuExcel);
+            //以新的唯一文件名保存，不用客户端的文件名
+            string filename = Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fuExcel.FileName).ToLower();
+            msg = Upload(fuExcel, filename);
             if (msg != ".xls" && msg != ".xlsx")
             {
                 ds = null;
             }
             else
             {
-                string filename = fuExcel.FileName;
                 string path = HttpContext.Current.Server.MapPath("~/upload/") + filename;
                 ds = ExcelDataSource(path, ExcelSheetName(path, msg)[0].ToString(), msg);
             }
@@ -35,7 +36,7 @@ namespace Elrorex.App_Code
 
         #region 公用检查函数
         //Excel上传验证
-        private string Upload(System.Web.UI.WebControls.FileUpload myFileUpload)
+        private string Upload(System.Web.UI.WebControls.FileUpload myFileUpload, string filename)
         {
             bool IsAllowUpload = false;
             string[] allowExtensions = { ".xls", ".xlsx" }; //设定只能上传excel档
@@ -70,7 +71,7 @@ namespace Elrorex.App_Code
                     {
                         try
                         {
-                            myFileUpload.SaveAs(strPath + myFileUpload.FileName);
+                            myFileUpload.SaveAs(strPath + filename);
                         }
                         catch (Exception e)
                         {
@@ -98,11 +99,11 @@ namespace Elrorex.App_Code
             string strConn;
             if (filetype == ".xls")
             {
-                strConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filepath + ";Extended Properties=Excel 8.0;";
+                strConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=\"" + filepath.Replace("\"", "\"\"") + "\";Extended Properties=Excel 8.0;";
             }
             else
             {
-                strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + filepath + ";Extended Properties=Excel 12.0;";
+                strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=\"" + filepath.Replace("\"", "\"\"") + "\";Extended Properties=Excel 12.0;";
             }
             OleDbConnection conn = new OleDbConnection(strConn);
             string strExcel = "select * from [" + sheetname + "]";
@@ -151,16 +152,23 @@ namespace Elrorex.App_Code
             string strConn;
             if (filetype == ".xls")
             {
-                strConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filepath + ";Extended Properties=Excel 8.0;";
+                strConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=\"" + filepath.Replace("\"", "\"\"") + "\";Extended Properties=Excel 8.0;";
             }
             else
             {
-                strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + filepath + ";Extended Properties=Excel 12.0;";
+                strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=\"" + filepath.Replace("\"", "\"\"") + "\";Extended Properties=Excel 12.0;";
             }
             OleDbConnection conn = new OleDbConnection(strConn);
+            DataTable dtExcelSheetName;
             conn.Open();
-            DataTable dtExcelSheetName = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
-            conn.Close();
+            try
+            {
+                dtExcelSheetName = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+            }
+            finally
+            {
+                conn.Close();
+            }
             foreach (DataRow dr in dtExcelSheetName.Rows)
             {
                 ExcelSheetNames.Add(dr[2]);

@@ -88,9 +88,10 @@ namespace Elrorex.App_Code
                                 sFilename = sID + "_" + intIndex.ToString() + extension;
                             }
 
-                            FileStream newfile = new FileStream(HttpContext.Current.Server.MapPath(sSavePath + sFilename), FileMode.Create, FileAccess.Write);
-                            newfile.Write(pReadBbyte, 0, pReadBbyte.Length);
-                            newfile.Close();
+                            using (FileStream newfile = new FileStream(HttpContext.Current.Server.MapPath(sSavePath + sFilename), FileMode.Create, FileAccess.Write))
+                            {
+                                newfile.Write(pReadBbyte, 0, pReadBbyte.Length);
+                            }
                         }
                         catch
                         {
@@ -317,8 +318,8 @@ namespace Elrorex.App_Code
            if (webRoot == "/ " || webRoot == "/")
                webRoot = "";
            string curPort = ":" + System.Web.HttpContext.Current.Request.Url.Port.ToString();
-           if (curPort == ":80 ")
-               curPort = " ";
+           if (curPort == ":80")
+               curPort = "";
            // The scheme is always http, whatever the request used.
            return "http://" + System.Web.HttpContext.Current.Request.Url.Host + curPort + webRoot + "/";
        }

@@ -68,7 +68,7 @@ namespace Elrorex
                             if (State == "Y")
                             {
                                 LabState.Text = "已處理";
-                                LabDisposeDate.Text = string.Format("{0:yyyy-MM-dd}", dr["DisposeDate"].ToString());
+                                LabDisposeDate.Text = dr["DisposeDate"].ToString().Replace('/', '-');
                             }
                             else
                             {
@@ -76,9 +76,9 @@ namespace Elrorex
                                 LabDisposeDate.Text = "";
                             }
 
-                            LabComplainDate.Text = string.Format("{0:yyyy-MM-dd}", dr["ComplainDate"].ToString());
-                            LabComplainTitle.Text = dr["ComplainTitle"].ToString();
-                            LabComplainContent.Text = dr["ComplainContent"].ToString();                 
+                            LabComplainDate.Text = dr["ComplainDate"].ToString().Replace('/', '-');
+                            LabComplainTitle.Text = HttpUtility.HtmlEncode(dr["ComplainTitle"].ToString());
+                            LabComplainContent.Text = HttpUtility.HtmlEncode(dr["ComplainContent"].ToString());
 
                         }
                     }
@@ -88,6 +88,7 @@ namespace Elrorex
                         flag = false;
                         ErrMsg = "请求的客户投诉资料不存在";
                     }
+                    dr.Close();
 
                 }
 

@@ -37,16 +37,16 @@ namespace Elrorex
                 else
                 {
                     StringBuilder str = new StringBuilder();
-                    str.AppendFormat(" select NoTitle,NoContent,NoDate,Hits from BS_Notice where ID='{0}' and State='Y' ", ID);
-                    DataTable dt = db.SqlDataTable(str.ToString());
+                    str.Append(" select NoTitle,NoContent,NoDate,Hits from BS_Notice where ID=@ID and State='Y' ");
+                    DataTable dt = db.SqlDataTable(str.ToString(), new SqlParameter("@ID", ID));
                     if (dt.Rows.Count > 0)
                     {
                         LabTitle.Text = dt.Rows[0][0].ToString();
                         LabContent.Text = dt.Rows[0][1].ToString();
                         LabDate.Text = System.Convert.ToDateTime(dt.Rows[0][2].ToString()).ToShortDateString();
                         LabHits.Text = dt.Rows[0][3].ToString();
-                        str.Append(" update BS_Notice set Hits=Hits+1 where ID='" + ID + "' ");
-                        db.ExcuteCommandSql(str.ToString());
+                        str.Append(" update BS_Notice set Hits=Hits+1 where ID=@ID ");
+                        db.ExcuteCommandSql(str.ToString(), new SqlParameter("@ID", ID));
                     }
                     else
                     {

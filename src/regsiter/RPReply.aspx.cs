@@ -102,7 +102,7 @@ namespace ELROREX.regsiter
                 {
                     string logindate = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
                     StringBuilder Sqlstr = new StringBuilder();
-                    Sqlstr.AppendFormat("update BS_Admin set Password='{1}',EditDate='{2}' where UserID='{0}'",strUserID,cf.md5(strPassWord, 32),logindate);
+                    Sqlstr.AppendFormat("update BS_Admin set Password='{1}',EditDate='{2}' where UserID='{0}'",strUserID,cf.PasswordHash(strPassWord),logindate);
                     db.ExcuteCommandSql(Sqlstr.ToString());
                 }
                 catch

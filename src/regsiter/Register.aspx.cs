@@ -112,7 +112,7 @@ namespace ELROREX.regsiter
                 Sqlstr.AppendFormat(" values({0},", uid);
                 Sqlstr.AppendFormat(" '{0}',", strUserId);
                 Sqlstr.AppendFormat(" '{0}',", "系统管理员");
-                Sqlstr.AppendFormat(" '{0}',", cf.md5(strPassWord, 32));
+                Sqlstr.AppendFormat(" '{0}',", cf.PasswordHash(strPassWord));
                 Sqlstr.AppendFormat(" '{0}',", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 Sqlstr.AppendFormat(" '{0}',", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 Sqlstr.AppendFormat(" 'Y',");

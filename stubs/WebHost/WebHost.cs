@@ -48,7 +48,7 @@ public class WebHost : MarshalByRefObject
         catch (ObjectDisposedException) { return; }
         catch (HttpListenerException) { return; }
         listener.BeginGetContext(Accept, listener);
-        new Request(context).Run();
+        ThreadPool.QueueUserWorkItem(_ => new Request(context).Run());
     }
 
     class Request : SimpleWorkerRequest
