@@ -498,21 +498,21 @@ namespace Elrorex.App_Code
         /// <returns></returns>
         public int GridViewPageSize()
         {
-            int num = 10;
+            int pageSize = 10;
             string sql = "select ConfigValue from BS_Config where ConfigCode='C011'";
             SqlDataReader tmpdr = db.ExcuteReader(sql.ToString());
             try
             {
                 while (tmpdr.Read())
                 {
-                    num = Convert.ToInt32(tmpdr[0].ToString());
+                    pageSize = Convert.ToInt32(tmpdr[0].ToString());
                 }
             }
             finally
             {
                 tmpdr.Close();
             }
-            return num;
+            return pageSize;
         }
         /// <summary>
         /// 获取系统周期，默认10天
@@ -520,21 +520,21 @@ namespace Elrorex.App_Code
         /// <returns>系统周期</returns>
         public int SiteCycleDays()
         {
-            int num = 10;
+            int cycleDays = 10;
             string sql = "select ConfigValue from BS_Config where ConfigCode='C013'";
             SqlDataReader tmpdr = db.ExcuteReader(sql.ToString());
             try
             {
                 while (tmpdr.Read())
                 {
-                    num = Convert.ToInt32(tmpdr[0].ToString());
+                    cycleDays = Convert.ToInt32(tmpdr[0].ToString());
                 }
             }
             finally
             {
                 tmpdr.Close();
             }
-            return num;
+            return cycleDays;
         }
         /// <summary>
         /// 定义全局方法，获取当前页面的图标路径，若失败，返回icon-home

@@ -73,36 +73,36 @@ namespace Elrorex.App_Code
             //读取、加一、写回须一气完成，同时生成的ID才不会重复
             lock (NewIDLock)
             {
-                int strTIme = int.Parse(string.Format("{0:yyyyMMdd}", System.DateTime.Now.AddMinutes(-10)));
+                int strTime = int.Parse(string.Format("{0:yyyyMMdd}", System.DateTime.Now.AddMinutes(-10)));
                 string str = " select StrDate,IntDate from BS_CreateNewID ";
-                int num = 0;
+                int seq = 0;
                 long strId = 100000000;
                 SqlDataReader tmpdr = db.ExcuteReader(str);
                 while (tmpdr.Read())
                 {
-                    if (int.Parse(tmpdr[0].ToString()) == strTIme)
+                    if (int.Parse(tmpdr[0].ToString()) == strTime)
                     {
-                        num = int.Parse(tmpdr[1].ToString()) + 1;
+                        seq = int.Parse(tmpdr[1].ToString()) + 1;
                     }
                     else
                     {
-                        num = 1;
+                        seq = 1;
                     }
                 }
                 tmpdr.Close();
-                strId += num;
-                strId = long.Parse(strTIme.ToString()+strId.ToString().Substring(strId.ToString().Length-8,8));
+                strId += seq;
+                strId = long.Parse(strTime.ToString()+strId.ToString().Substring(strId.ToString().Length-8,8));
 
-                if (num == 1)
+                if (seq == 1)
                 {
                     db.ExcuteCommandSql(
-                        "update BS_CreateNewID set StrDate='" + strTIme + "' , IntDate =" + num + ", CurValue='" + strId + "' "
+                        "update BS_CreateNewID set StrDate='" + strTime + "' , IntDate =" + seq + ", CurValue='" + strId + "' "
                         );
                 }
                 else
                 {
                     db.ExcuteCommandSql(
-                        "update BS_CreateNewID set IntDate =" + num + ", CurValue='" + strId + "' "
+                        "update BS_CreateNewID set IntDate =" + seq + ", CurValue='" + strId + "' "
                     );
 
                 }

@@ -56,7 +56,7 @@ namespace Elrorex.App_Code
         //关闭数据库连接
         public void SqlConnClose()
         {
-            if (this.SqlConn.State != 0)
+            if (this.SqlConn.State != ConnectionState.Closed)
             {
                 SqlConn.Close();
             }
@@ -109,13 +109,13 @@ namespace Elrorex.App_Code
         {
             ArrayList Fields = new ArrayList();
             SqlConnOpen();  //调用数据库连接
-            SqlDataReader kk = null;
+            SqlDataReader dr = null;
             try
             {
-                kk = ExcuteReader(Sql);
-                while (kk.Read())
+                dr = ExcuteReader(Sql);
+                while (dr.Read())
                 {
-                    Fields.Add(kk[0].ToString());
+                    Fields.Add(dr[0].ToString());
                 }
             }
             catch (Exception e)
@@ -124,9 +124,9 @@ namespace Elrorex.App_Code
             }
             finally
             {
-                if (kk != null)
+                if (dr != null)
                 {
-                    kk.Close();
+                    dr.Close();
                 }
                 SqlConnClose();
             }
@@ -218,19 +218,19 @@ namespace Elrorex.App_Code
         //检查指定记录是否存在
         public bool IsExistInTable(string Sql, params SqlParameter[] Parms)
         {
-            DataTable kk = new DataTable();
+            DataTable dt = new DataTable();
             SqlConnOpen();//打开连接
             try
             {
                 SqlDataAdapter SQLAD = new SqlDataAdapter(Sql, SqlConn);
                 SQLAD.SelectCommand.Parameters.AddRange(Parms);
-                SQLAD.Fill(kk);
+                SQLAD.Fill(dt);
             }
             finally
             {
                 SqlConnClose();//关闭连接
             }
-            if (kk.Rows.Count >= 1)
+            if (dt.Rows.Count >= 1)
             {
                 return true;
             }
@@ -242,20 +242,20 @@ namespace Elrorex.App_Code
         // 返回SQL查询的单一个值
         public string GetStrValbySql(string Sql)
         {
-            string i = "";
+            string strVal = "";
             SqlConnOpen(); //调用数据库连接
             SqlCommand SQLC = new SqlCommand(Sql, SqlConn); //类：创建相应的数据放置对象
             try
             {
-                i = SQLC.ExecuteScalar().ToString(); ; //读取SQL语句
+                strVal = SQLC.ExecuteScalar().ToString(); ; //读取SQL语句
             }
             catch
             {
-                i = "";
+                strVal = "";
             }
             SQLC.Dispose();
             SqlConnClose(); //调整数据库关闭
-            return i;
+            return strVal;
         }
         #endregion
 

@@ -25,7 +25,7 @@ namespace Elrorex.App_Code
         /// <returns>上传是否成功</returns>
         public static bool UpLoadFile(HtmlInputFile hUpFile, string sSavePath, int iFileLen, out string hUpFileName, string DelOldFile)
         {
-            bool bFlag = true;
+            bool bSuccess = true;
             string sMessage = "";
             string sPostFileName = "";
             if (hUpFile.PostedFile != null)
@@ -34,20 +34,20 @@ namespace Elrorex.App_Code
                 int iFileSize = postedFile.ContentLength;
                 if (iFileSize == 0)
                 {
-                    bFlag = false;
+                    bSuccess = false;
                     sMessage = "没有选择上传文件";
                 }
                 else if (iFileSize > 1024 * iFileLen) //限制文件大小
                 {
-                    bFlag = false;
+                    bSuccess = false;
                     sMessage = "文件大小超过 " + iFileLen + "K";
                 }
-                if (bFlag == true) //限制文件类型
+                if (bSuccess == true) //限制文件类型
                 {
                     string FileExtension = System.IO.Path.GetExtension(postedFile.FileName).ToLower();
                     if (FileExtension != ".ppt" && FileExtension != ".pptx" && FileExtension != ".doc" && FileExtension != ".docx" && FileExtension != ".xls" && FileExtension != ".xlsx")
                     {
-                        bFlag = false;
+                        bSuccess = false;
                         sMessage = "文件格式不正确";
                     }
                     else
@@ -87,7 +87,7 @@ namespace Elrorex.App_Code
                         }
                         catch
                         {
-                            bFlag = false;
+                            bSuccess = false;
                             sMessage = "文件上传失败";
                         }
                     }
@@ -95,11 +95,11 @@ namespace Elrorex.App_Code
             }
             else
             {
-                bFlag = false;
+                bSuccess = false;
                 sMessage = "没有选择文件";
             }
             //传值给页面文件
-            if (bFlag == true)
+            if (bSuccess == true)
             {
                 hUpFileName = sSavePath + sPostFileName;
             }
@@ -108,7 +108,7 @@ namespace Elrorex.App_Code
                 hUpFileName = sMessage;
             }
 
-            return bFlag;   //返回上传成功与否 
+            return bSuccess;   //返回上传成功与否 
         }
         /// <summary>
         /// 获取web根目录

@@ -40,19 +40,19 @@ namespace Elrorex.App_Code
             #region 判断是否有下级
             DataTable dtMenu = new DataTable();
 
-            bool bun = true;
-            bool bun3 = true;
-            bool bunActive = false;
+            bool bFirstLevel2 = true;
+            bool bFirstLevel3 = true;
+            bool bActive = false;
             string ActiveTopID = "";
             string ActiveID = "";
             string ActiveSubID = "";
-            string RequestPageCoe = HttpContext.Current.Request.QueryString["PageCode"];
+            string RequestPageCode = HttpContext.Current.Request.QueryString["PageCode"];
             StringBuilder StrSql1 = new StringBuilder();
             StrSql1.AppendFormat(@"
                     select M1.ID as ID3,isnull(M1.ParentID,'0') as ID2,isnull(M2.ParentID,'0') as ID1 
                     from BS_Menu M1
                     left join BS_Menu M2 on M2.ID=M1.ParentID and M2.State='Y' and M2.PageType='{1}'
-                    where M1.ID='{0}' and M1.State='Y' and M1.PageType='{1}' ", SqlText(RequestPageCoe), SqlText(PageType));
+                    where M1.ID='{0}' and M1.State='Y' and M1.PageType='{1}' ", SqlText(RequestPageCode), SqlText(PageType));
             SqlDataReader dr = db.ExcuteReader(StrSql1.ToString());
             while (dr.Read())
             {
@@ -96,19 +96,19 @@ namespace Elrorex.App_Code
                 //-激活的菜单ID(Menu表)
                 if (dr1["ID"].ToString() == ActiveTopID)
                 {
-                    bunActive = true;
+                    bActive = true;
                 }
                 else
                 {
-                    bunActive = false;
+                    bActive = false;
                 }
                 if (dr1["LevelID"].ToString() == "1")//第一层
                 {
-                    if (bunActive)
+                    if (bActive)
                         sb.Append(@"<li class=""active open"">");
                     else
                     {
-                        bunActive = false;
+                        bActive = false;
                         sb.Append("<li>");
                     }
                     if (Convert.ToBoolean(dr1["HaveSonLevel"]))
@@ -126,28 +126,28 @@ namespace Elrorex.App_Code
                         sb.Append("<b class=\"arrow icon-angle-down\"></b>");
                     }
                     sb.Append("</a>");
-                    bun = true;
+                    bFirstLevel2 = true;
                     #region 生成二层
                     foreach (DataRow dr2 in dtMenu.Rows)
                     {
                         //-激活的菜单ID(Menu表)
                         if (dr2["ID"].ToString() == ActiveID)
                         {
-                            bunActive = true;
+                            bActive = true;
                         }
                         else
                         {
-                            bunActive = false;
+                            bActive = false;
                         }
                         if ((dr2["LevelID"].ToString() == "2") & (dr2["ParentID"].ToString() == dr1["ID"].ToString()))
                         {
-                            if (bun)
+                            if (bFirstLevel2)
                             {
                                 sb.Append("<ul class=\"submenu\">");
-                                bun = false;
+                                bFirstLevel2 = false;
                             }
 
-                            if (bunActive)
+                            if (bActive)
                                 sb.Append(@"<li class=""active open"">");
                             else
                                 sb.Append("<li>");
@@ -168,27 +168,27 @@ namespace Elrorex.App_Code
                                 sb.Append("<b class=\"arrow icon-angle-down\"></b>");
                             }
                             sb.Append("</a>");
-                            bun3 = true;
+                            bFirstLevel3 = true;
                             #region 生成三层
                             foreach (DataRow dr3 in dtMenu.Rows)
                             {
                                 //-激活的菜单ID(Menu表)
                                 if (dr3["ID"].ToString() == ActiveSubID)
                                 {
-                                    bunActive = true;
+                                    bActive = true;
                                 }
                                 else
                                 {
-                                    bunActive = false;
+                                    bActive = false;
                                 }
                                 if ((dr3["LevelID"].ToString() == "3") & (dr3["ParentID"].ToString() == dr2["ID"].ToString()))
                                 {
-                                    if (bun3)
+                                    if (bFirstLevel3)
                                     {
                                         sb.Append("<ul class=\"submenu\">");
-                                        bun3 = false;
+                                        bFirstLevel3 = false;
                                     }
-                                    if (bunActive)
+                                    if (bActive)
                                         sb.Append(@"<li class=""active open"">");
                                     else
                                         sb.Append("<li>");
@@ -206,7 +206,7 @@ namespace Elrorex.App_Code
                                     sb.Append("</li>");
                                 }
                             }
-                            if (!bun3)
+                            if (!bFirstLevel3)
                             {
                                 sb.Append("</ul>");
                             }
@@ -214,7 +214,7 @@ namespace Elrorex.App_Code
                             sb.Append("</li>");
                         }
                     }
-                    if (!bun)
+                    if (!bFirstLevel2)
                     {
                         sb.Append("</ul>");
                     }
@@ -237,19 +237,19 @@ namespace Elrorex.App_Code
             #region 判断是否有下级
             DataTable dtMenu = new DataTable();
 
-            bool bun = true;
-            bool bun3 = true;
-            bool bunActive = false;
+            bool bFirstLevel2 = true;
+            bool bFirstLevel3 = true;
+            bool bActive = false;
             string ActiveTopID = "";
             string ActiveID = "";
             string ActiveSubID = "";
-            string RequestPageCoe = HttpContext.Current.Request.QueryString["PageCode"];
+            string RequestPageCode = HttpContext.Current.Request.QueryString["PageCode"];
             StringBuilder StrSql1 = new StringBuilder();
             StrSql1.AppendFormat(@"
                     select M1.ID as ID3,isnull(M1.ParentID,'0') as ID2,isnull(M2.ParentID,'0') as ID1 
                     from BS_Menu M1
                     left join BS_Menu M2 on M2.ID=M1.ParentID and M2.State='Y' and M2.PageType='{1}'
-                    where M1.ID='{0}' and M1.State='Y' and M1.PageType='{1}' ", SqlText(RequestPageCoe), SqlText(PageType));
+                    where M1.ID='{0}' and M1.State='Y' and M1.PageType='{1}' ", SqlText(RequestPageCode), SqlText(PageType));
             SqlDataReader dr = db.ExcuteReader(StrSql1.ToString());
             while (dr.Read())
             {
@@ -291,19 +291,19 @@ namespace Elrorex.App_Code
                 //-激活的菜单ID(Menu表)
                 if (dr1["ID"].ToString() == ActiveTopID)
                 {
-                    bunActive = true;
+                    bActive = true;
                 }
                 else
                 {
-                    bunActive = false;
+                    bActive = false;
                 }
                 if (dr1["LevelID"].ToString() == "1")//第一层
                 {
-                    if (bunActive)
+                    if (bActive)
                         sb.Append(@"<li class=""active open"">");
                     else
                     {
-                        bunActive = false;
+                        bActive = false;
                         sb.Append("<li>");
                     }
                     if (Convert.ToBoolean(dr1["HaveSonLevel"]))
@@ -321,28 +321,28 @@ namespace Elrorex.App_Code
                         sb.Append("<b class=\"arrow icon-angle-down\"></b>");
                     }
                     sb.Append("</a>");
-                    bun = true;
+                    bFirstLevel2 = true;
                     #region 生成二层
                     foreach (DataRow dr2 in dtMenu.Rows)
                     {
                         //-激活的菜单ID(Menu表)
                         if (dr2["ID"].ToString() == ActiveID)
                         {
-                            bunActive = true;
+                            bActive = true;
                         }
                         else
                         {
-                            bunActive = false;
+                            bActive = false;
                         }
                         if ((dr2["LevelID"].ToString() == "2") & (dr2["ParentID"].ToString() == dr1["ID"].ToString()))
                         {
-                            if (bun)
+                            if (bFirstLevel2)
                             {
                                 sb.Append("<ul class=\"submenu\">");
-                                bun = false;
+                                bFirstLevel2 = false;
                             }
 
-                            if (bunActive)
+                            if (bActive)
                                 sb.Append(@"<li class=""active open"">");
                             else
                                 sb.Append("<li>");
@@ -363,27 +363,27 @@ namespace Elrorex.App_Code
                                 sb.Append("<b class=\"arrow icon-angle-down\"></b>");
                             }
                             sb.Append("</a>");
-                            bun3 = true;
+                            bFirstLevel3 = true;
                             #region 生成三层
                             foreach (DataRow dr3 in dtMenu.Rows)
                             {
                                 //-激活的菜单ID(Menu表)
                                 if (dr3["ID"].ToString() == ActiveSubID)
                                 {
-                                    bunActive = true;
+                                    bActive = true;
                                 }
                                 else
                                 {
-                                    bunActive = false;
+                                    bActive = false;
                                 }
                                 if ((dr3["LevelID"].ToString() == "3") & (dr3["ParentID"].ToString() == dr2["ID"].ToString()))
                                 {
-                                    if (bun3)
+                                    if (bFirstLevel3)
                                     {
                                         sb.Append("<ul class=\"submenu\">");
-                                        bun3 = false;
+                                        bFirstLevel3 = false;
                                     }
-                                    if (bunActive)
+                                    if (bActive)
                                         sb.Append(@"<li class=""active open"">");
                                     else
                                         sb.Append("<li>");
@@ -401,7 +401,7 @@ namespace Elrorex.App_Code
                                     sb.Append("</li>");
                                 }
                             }
-                            if (!bun3)
+                            if (!bFirstLevel3)
                             {
                                 sb.Append("</ul>");
                             }
@@ -409,7 +409,7 @@ namespace Elrorex.App_Code
                             sb.Append("</li>");
                         }
                     }
-                    if (!bun)
+                    if (!bFirstLevel2)
                     {
                         sb.Append("</ul>");
                     }

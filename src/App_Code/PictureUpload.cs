@@ -21,18 +21,18 @@ namespace Elrorex.App_Code
        /// </summary>
        /// <param name="upImage"> 上传控件</param>
        /// <param name="sSavePath">保存路径</param>
-       /// <param name="sThumbExtension">小图前缀</param>
+       /// <param name="sThumbPrefix">小图前缀</param>
        /// <param name="intThumbWidth">小图宽度</param>
        /// <param name="intThumbHeight">小图高度</param>
        /// <param name="FileLen">图片大小</param>
        /// <param name="UpLoadImageName">图片名</param>
        /// <param name="UpLoadImageThumbNameOrErrMsg">缩小名或错信息</param>
        /// <returns>上传图片</returns>
-       public bool UpLoadImage(System.Web.UI.HtmlControls.HtmlInputFile upImage, string sSavePath, string sThumbExtension, int intThumbWidth, int intThumbHeight, int FileLen, out string UpLoadImageName, out string UpLoadImageThumbNameOrErrMsg, Boolean DeleteLargePicture)
+       public bool UpLoadImage(System.Web.UI.HtmlControls.HtmlInputFile upImage, string sSavePath, string sThumbPrefix, int intThumbWidth, int intThumbHeight, int FileLen, out string UpLoadImageName, out string UpLoadImageThumbNameOrErrMsg, Boolean DeleteLargePicture)
         {
-            // bErr is true while the upload is still good; each failed check sets it false and
+            // bSuccess is true while the upload is still good; each failed check sets it false and
             // puts the message in sErrMsg, which goes out through UpLoadImageThumbNameOrErrMsg.
-            Boolean bErr = true;
+            Boolean bSuccess = true;
             string sErrMsg = "";
             string sFilename = "";
             if (upImage.PostedFile != null)
@@ -42,16 +42,16 @@ namespace Elrorex.App_Code
                 intImageLen = hpImage.ContentLength;
                 if (intImageLen == 0)                   
                 {
-                    bErr = false;
+                    bSuccess = false;
                     sErrMsg = "没有选择上传图片";               
                 }
                 else if (intImageLen > 1024 * FileLen)
                 {
-                    bErr = false;
+                    bSuccess = false;
                     sErrMsg = "图片大小超过 " + FileLen + "K";                
                 }
 
-                if (bErr)
+                if (bSuccess)
                 {
                     // Only the extension of the client file name is checked here. The content is
                     // first read as an image when the thumbnail is made, and only when a thumbnail
@@ -59,7 +59,7 @@ namespace Elrorex.App_Code
                     string extension = Path.GetExtension(hpImage.FileName).ToLower();
                     if (extension != ".jpg" && extension != ".jpeg" && extension != ".gif" && extension != ".bmp" && extension != ".png")
                     {
-                        bErr = false;
+                        bSuccess = false;
                         sErrMsg = "图片格式不正确";                       
                     }
                     else
@@ -71,8 +71,8 @@ namespace Elrorex.App_Code
                         string sID = at.AutoNewStrID().ToString();
                         try
                         {
-                            byte[] pReadBbyte = new byte[intImageLen];
-                            hpImage.InputStream.Read(pReadBbyte, 0, intImageLen);
+                            byte[] pReadByte = new byte[intImageLen];
+                            hpImage.InputStream.Read(pReadByte, 0, intImageLen);
                             sFilename = sID + extension;
 
                             if (!Directory.Exists(sSavePath))//不存在则新建一个目录
@@ -90,16 +90,16 @@ namespace Elrorex.App_Code
 
                             using (FileStream newfile = new FileStream(HttpContext.Current.Server.MapPath(sSavePath + sFilename), FileMode.Create, FileAccess.Write))
                             {
-                                newfile.Write(pReadBbyte, 0, pReadBbyte.Length);
+                                newfile.Write(pReadByte, 0, pReadByte.Length);
                             }
                         }
                         catch
                         {
-                            bErr = false;
+                            bSuccess = false;
                             sErrMsg = "图片上传错误";
                         }
                         //生成缩略图操作：
-                        if (bErr && intThumbWidth > 0 & intThumbHeight > 0)
+                        if (bSuccess && intThumbWidth > 0 & intThumbHeight > 0)
                         {
                             try
                             {
@@ -129,15 +129,15 @@ namespace Elrorex.App_Code
 
 
                                     // The counter is reset so the thumbnail name gets its own
-                                    // suffix search, starting again from sThumbExtension plus the
+                                    // suffix search, starting again from sThumbPrefix plus the
                                     // ID.
                                     intIndex = 0;
 
-                                    sThumbName = sThumbExtension + sID + extension;
+                                    sThumbName = sThumbPrefix + sID + extension;
                                     while (File.Exists(HttpContext.Current.Server.MapPath(sSavePath + sThumbName)))
                                     {
                                         intIndex++;
-                                        sThumbName = sThumbExtension + sID + "_" + intIndex.ToString() + extension;
+                                        sThumbName = sThumbPrefix + sID + "_" + intIndex.ToString() + extension;
                                     }
                                     string sNewSavePath = HttpContext.Current.Server.MapPath(sSavePath) + sThumbName;
 
@@ -187,12 +187,12 @@ namespace Elrorex.App_Code
                                 // If the file cannot be read as an image, the stored large file is
                                 // removed and the upload fails.
                                 File.Delete(HttpContext.Current.Server.MapPath(sSavePath + sFilename));
-                                bErr = false;
+                                bSuccess = false;
                                 sErrMsg = "图片格式不正确";
                             }
                         }
 
-                        if (bErr)
+                        if (bSuccess)
                         {
                             // The large file is deleted only after the thumbnail has been saved.
                             // UpLoadImageName still returns its name.
@@ -206,12 +206,12 @@ namespace Elrorex.App_Code
             }
             else
             {
-                bErr = false;
+                bSuccess = false;
                 sErrMsg = "没有选择图片";               
             }
             UpLoadImageName = sFilename;
             UpLoadImageThumbNameOrErrMsg = sErrMsg;
-            return bErr;
+            return bSuccess;
         }
 
        /// <summary>
@@ -220,11 +220,11 @@ namespace Elrorex.App_Code
        /// <param name="GradeName">年级名称</param>
        /// <param name="ClassName">班级名称</param>
        /// <param name="StuPhotoFileName">学生照片名</param>
-       /// <param name="PhoteType">照片类型</param>
+       /// <param name="PhotoType">照片类型</param>
        /// <returns></returns>
-       public string FormatPhotoPath(string GradeName, string ClassName, string StuPhotoFileName, string PhoteType)
+       public string FormatPhotoPath(string GradeName, string ClassName, string StuPhotoFileName, string PhotoType)
        {
-           string curPath = getPhotoPath(GradeName, ClassName, StuPhotoFileName, PhoteType);
+           string curPath = getPhotoPath(GradeName, ClassName, StuPhotoFileName, PhotoType);
            if (curPath != "")
            {
                // The link is HTML-attribute encoded before it goes into the src attribute.
@@ -239,9 +239,9 @@ namespace Elrorex.App_Code
        /// <param name="gradeName">年级编号</param>
        /// <param name="className">班级编号</param>
        /// <param name="StuPhotoFileName">学生照片文件名</param>
-       /// <param name="photetype">照片类型</param>
+       /// <param name="photoType">照片类型</param>
        /// <returns></returns>
-       public string getPhotoPath(string gradeName, string className, string StuPhotoFileName, string photetype)
+       public string getPhotoPath(string gradeName, string className, string StuPhotoFileName, string photoType)
        {
            // An empty file name means no photo; callers then show nothing.
            if (string.IsNullOrEmpty(StuPhotoFileName))
@@ -249,7 +249,7 @@ namespace Elrorex.App_Code
                return string.Empty;
            }
            string curPath = string.Empty;
-           string savePath = HttpContext.Current.Server.MapPath(string.Format("~/StuPictures/{0}/{1}/{2}/", gradeName, className, photetype));
+           string savePath = HttpContext.Current.Server.MapPath(string.Format("~/StuPictures/{0}/{1}/{2}/", gradeName, className, photoType));
            // The photo must lie under ~/StuPictures/ and its folder must exist. Grade, class and
            // type come straight into the path, so this check keeps them inside that root.
            if (IsUnderFolder(HttpContext.Current.Server.MapPath("~/StuPictures/"), savePath, StuPhotoFileName) && Directory.Exists(savePath))
@@ -265,7 +265,7 @@ namespace Elrorex.App_Code
                {
                    return "";
                }               
-               return HttpUtility.UrlPathEncode(string.Format("{0}StuPictures/{1}/{2}/{3}/{4}", WebRoot(),gradeName, className,photetype, StuPhotoFileName));
+               return HttpUtility.UrlPathEncode(string.Format("{0}StuPictures/{1}/{2}/{3}/{4}", WebRoot(),gradeName, className,photoType, StuPhotoFileName));
            }
            else
            {
