@@ -446,23 +446,23 @@ namespace Elrorex
             DDLUserID_Edit.SelectedValue = dt.Rows[0]["BelongUserID"].ToString();
             TxtUserID_Edit.Text = dt.Rows[0]["BelongUserID"].ToString();
 
-            string TimeCs = dt.Rows[0]["IsDayStart"].ToString();
-            if (TimeCs.Equals("N"))
+            string IsDayStart = dt.Rows[0]["IsDayStart"].ToString();
+            if (IsDayStart.Equals("N"))
             {
                 LabCustHours.Text = "周期状态停止";
                 LabCustHours.ForeColor = System.Drawing.Color.Black;
             }
             else
             {
-                Int32 cs = System.Convert.ToInt32(dt.Rows[0]["ExpHour"].ToString());
-                if (cs >= 0)
+                Int32 expHour = System.Convert.ToInt32(dt.Rows[0]["ExpHour"].ToString());
+                if (expHour >= 0)
                 {
-                    LabCustHours.Text = "(周期状态正常),跟进时间已超时 " + cs + " 小时";
+                    LabCustHours.Text = "(周期状态正常),跟进时间已超时 " + expHour + " 小时";
                     LabCustHours.ForeColor = System.Drawing.Color.Red;
                 }
                 else
                 {
-                    LabCustHours.Text = "(周期状态正常),距离超时还有 " + (-cs) + " 小时";
+                    LabCustHours.Text = "(周期状态正常),距离超时还有 " + (-expHour) + " 小时";
                     LabCustHours.ForeColor = System.Drawing.Color.Black;
                 }
             }
@@ -768,8 +768,8 @@ namespace Elrorex
                 }
                 else if (e.CommandName.Equals("ViewUI"))
                 {
-                    string rUrl = e.CommandArgument.ToString();
-                    string httpUrl = "~/Public/ViewCustomer.aspx?ID=" + rUrl;
+                    string tmpID = e.CommandArgument.ToString();
+                    string httpUrl = "~/Public/ViewCustomer.aspx?ID=" + tmpID;
 
                     at.RedirectForView(Response, httpUrl, "_blank", "'toolbar=0,scrollbars=1,status=0,menubar=0,resizable=1,top=0,left=0,height=800,width=1000");
                     LabMsg.Text = "请至打开的新窗口查看";
@@ -809,25 +809,25 @@ namespace Elrorex
             string edate = TxtEndDate.Text.ToString() + " 23:59:59";
 
             //与列表相同的条件：建档日期、归属及周期状态
-            string cdate=" 1=1 ";
+            string strWhere=" 1=1 ";
             if (cf.IsDate(sdate) && cf.IsDate(edate))
             {
-                cdate += String.Format(" and c.CreateDate>='{0}' and c.CreateDate<='{1}' ",SqlDateText(sdate),SqlDateText(edate));
+                strWhere += String.Format(" and c.CreateDate>='{0}' and c.CreateDate<='{1}' ",SqlDateText(sdate),SqlDateText(edate));
             }
             if (tmpuid != "ALL")
             {
-                cdate += " and c.BelongUserID=" + SqlIdText(tmpuid) + " ";
+                strWhere += " and c.BelongUserID=" + SqlIdText(tmpuid) + " ";
             }
             if (IsDayStart == "Y")
             {
-                cdate += " and c.IsDayStart='Y' ";
+                strWhere += " and c.IsDayStart='Y' ";
             }
             else if (IsDayStart == "N")
             {
-                cdate += " and c.IsDayStart='N' ";
+                strWhere += " and c.IsDayStart='N' ";
             }
 
-            GridView2.DataSource = at.ExportExcelTable(scope, custType, decorateProgress, followStage, custPhone, "normal",cdate);
+            GridView2.DataSource = at.ExportExcelTable(scope, custType, decorateProgress, followStage, custPhone, "normal",strWhere);
             GridView2.DataBind();
 
             string filename = "AllCustomer" + System.DateTime.Now.ToString("yyyyMMddHHmmss");

@@ -99,14 +99,14 @@ namespace Elrorex
         {
             bool Check = true;
             string CheckMsg = "";
-            long CustomerTranID = long.Parse(LabCustomerTransID.Text.ToString());
-            if (CustomerTranID == 0)
+            long CustomerTransID = long.Parse(LabCustomerTransID.Text.ToString());
+            if (CustomerTransID == 0)
             {
                 Check = false;
                 CheckMsg = "参数错误,请返回重试";
             }
             //判断是否已经接收,防止重复操作
-            else if (!db.IsExistInTable("SELECT CustomerTransID FROM CustomerTrans WHERE CustomerTransID=" + CustomerTranID + " AND State='Y' AND CheckState='N'"))
+            else if (!db.IsExistInTable("SELECT CustomerTransID FROM CustomerTrans WHERE CustomerTransID=" + CustomerTransID + " AND State='Y' AND CheckState='N'"))
             {
                 Check = false;
                 CheckMsg = "状态错误,不允许接收";
@@ -178,7 +178,7 @@ namespace Elrorex
                         }
                     }
                     SqlText.Clear();
-                    SqlText.AppendFormat(" update CustomerTrans set ChangeUserID={1} ,CheckState='Y',ChangeDate='{2}' where CustomerTransID={0} ", CustomerTranID, AdminID, NowTimeTrans);
+                    SqlText.AppendFormat(" update CustomerTrans set ChangeUserID={1} ,CheckState='Y',ChangeDate='{2}' where CustomerTransID={0} ", CustomerTransID, AdminID, NowTimeTrans);
                     db.ExcuteCommandSql(SqlText.ToString());
                     if (RowCountAcceptOK >= RowCount)
                         LabMsg.Text = "共计[" + RowCount + "]个客户接收成功";

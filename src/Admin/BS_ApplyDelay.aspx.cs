@@ -112,7 +112,7 @@ namespace Elrorex
         {
             bool Check = true;
             string CheckMsg = "";
-            long CustomerTranID = long.Parse(LabCustomerTransID.Text.ToString());
+            long DelayDayID = long.Parse(LabCustomerTransID.Text.ToString());
             string DelayDays = LabDelayDays.Text.ToString();
             string ChangeRemark = TxtChangeRemark.Text.ToString();
             ChangeRemark = cf.InitString(ChangeRemark);
@@ -120,7 +120,7 @@ namespace Elrorex
             {
                 ChangeRemark = "同意";
             }
-            if (CustomerTranID == 0)
+            if (DelayDayID == 0)
             {
                 Check = false;
                 CheckMsg = "参数错误,请返回重试";
@@ -136,7 +136,7 @@ namespace Elrorex
             //判断是否已经接收,防止重复操作
             if (Check)
             {
-                if (db.IsExistInTable("SELECT DelayDayID FROM DelayDay WHERE DelayDayID=" + CustomerTranID + " AND State='Y' AND CheckState='Y'"))
+                if (db.IsExistInTable("SELECT DelayDayID FROM DelayDay WHERE DelayDayID=" + DelayDayID + " AND State='Y' AND CheckState='Y'"))
                 {
                     Check = false;
                     CheckMsg = "状态错误,不允许操作";
@@ -204,7 +204,7 @@ namespace Elrorex
                                             and NOT EXISTS (
                                                     select csi.ID from ChangeSetItem csi
                                                     WHERE csi.ChangeSetID =DelayDay.DelayDayID and csi.State='Y'
-                                                    )", CustomerTranID, NowTimeTrans, ar.GetIDByUserID("admin"), ChangeRemark);
+                                                    )", DelayDayID, NowTimeTrans, ar.GetIDByUserID("admin"), ChangeRemark);
                     SqlList.Add(SqlText.ToString());
                     int Result = db.ExecuteSqlTran(SqlList);
                     if (Result > 0)
@@ -238,7 +238,7 @@ namespace Elrorex
         {
             bool Check = true;
             string CheckMsg = "";
-            long CustomerTranID = long.Parse(LabCustomerTransID.Text.ToString());
+            long DelayDayID = long.Parse(LabCustomerTransID.Text.ToString());
             string ChangeRemark = TxtChangeRemark.Text.ToString();
             ChangeRemark=cf.InitString(ChangeRemark);
             if (ChangeRemark == "")
@@ -253,7 +253,7 @@ namespace Elrorex
             }
             if (Check)
             {
-                if (CustomerTranID == 0)
+                if (DelayDayID == 0)
                 {
                     Check = false;
                     CheckMsg = "参数错误,请返回重试";
@@ -261,7 +261,7 @@ namespace Elrorex
                 if (Check)
                 {
                     //判断是否已经接收,防止重复操作
-                    if (db.IsExistInTable("SELECT DelayDayID FROM DelayDay WHERE DelayDayID=" + CustomerTranID + " AND State='Y' AND CheckState='Y'"))
+                    if (db.IsExistInTable("SELECT DelayDayID FROM DelayDay WHERE DelayDayID=" + DelayDayID + " AND State='Y' AND CheckState='Y'"))
                     {
                         Check = false;
                         CheckMsg = "状态错误,不允许操作";
@@ -299,7 +299,7 @@ namespace Elrorex
                                             and NOT EXISTS (
                                                     select csi.ID from ChangeSetItem csi
                                                     WHERE csi.ChangeSetID =DelayDay.DelayDayID and csi.State='Y'
-                                                    )", CustomerTranID, NowTimeTrans, ChangeRemark);
+                                                    )", DelayDayID, NowTimeTrans, ChangeRemark);
                     SqlList.Add(SqlText.ToString());
                     int Result = db.ExecuteSqlTran(SqlList);
                     if (Result > 0)

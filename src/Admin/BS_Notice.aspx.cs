@@ -448,14 +448,14 @@ namespace Elrorex
                 {
                     // Each ID is deleted in its own command and connection, so if one fails, the
                     // rows deleted before it stay deleted.
-                    foreach (string i in DelCode)
+                    foreach (string Pid in DelCode)
                     {
                         // Empty keys are skipped, but they were still counted in DelCount, so the
                         // success message can report more deletions than happened.
-                        if (i != "")
+                        if (Pid != "")
                         {
                             SqlStr = " Delete from BS_Notice where ID=@ID ";
-                            ExecuteNotice(SqlStr, new SqlParameter("@ID", SqlDbType.VarChar) { Value = i });
+                            ExecuteNotice(SqlStr, new SqlParameter("@ID", SqlDbType.VarChar) { Value = Pid });
                         }
                     }
                     ShowData();

@@ -298,7 +298,7 @@ namespace Elrorex
 
         protected void BT_Add_Click(object sender, EventArgs e)
         {
-            bool StrRight = true;
+            bool bSuccess = true;
             string Msg = "";
             Int64 ID = Int64.Parse(LabCustomerID.Text.ToString());
             String CFType_Add = DDLTypeID_Add.SelectedValue.ToString();
@@ -314,12 +314,12 @@ namespace Elrorex
             //-- 判断客户不在封存状态
             if (db.IsExistInTable("select top 1 c.CustomerID from Customer c inner join CustomerType ct on c.CustTypeID=ct.CustomerTypeID where c.CustomerID=" + ID + " and ct.TypeAttribute='safe' "))
             {
-                StrRight = false;
+                bSuccess = false;
                 Msg = "该客户已封存,无法跟进";
             }
 
             //-- 成交金额
-            if (StrRight)
+            if (bSuccess)
             {
                 if (Amount_Add == "")
                 {
@@ -327,13 +327,13 @@ namespace Elrorex
                 }
                 else if (!(cf.IsDecimal(Amount_Add)))
                 {
-                    StrRight = false;
+                    bSuccess = false;
                     Msg = "成交金额必须为合法数字";
                 }
             }
 
             //-- 信息长度
-            if (StrRight)
+            if (bSuccess)
             {
                 if (CFOther_Add == "")
                 {
@@ -341,12 +341,12 @@ namespace Elrorex
                 }
                 else if (CFOther_Add.Length > 1500)
                 {
-                    StrRight = false;
+                    bSuccess = false;
                     Msg = "其他内容不得大于1500字";
                 }
             }
 
-            if (StrRight)
+            if (bSuccess)
             {
                 try
                 {
@@ -440,7 +440,7 @@ namespace Elrorex
 
         protected void BtSafekeep_Click(object sender, EventArgs e)
         {
-            bool StrRight = true;
+            bool bSuccess = true;
             string Msg = "";
             Int64 ID = Int64.Parse(LabCustomerID.Text.ToString());
             String CustType_Safekeep = DDLCustType_Safekeep.SelectedValue.ToString();
@@ -455,32 +455,32 @@ namespace Elrorex
             //-- 封存原因
             if (reason == "")
             {
-                StrRight = false;
+                bSuccess = false;
                 Msg = "请输入封存原因";
             }
             else if (reason.Length > 1500)
             {
-                StrRight = false;
+                bSuccess = false;
                 Msg = "封存原因不得大于1500字";
             }
             //-- 封存类型
-            if (StrRight)
+            if (bSuccess)
             {
                 if (CustType_Safekeep == "0")
                 {
-                    StrRight = false;
+                    bSuccess = false;
                     Msg = "请选择封存的客户类型";
                 }
                 //-- 判断客户不在封存状态
                 else if (db.IsExistInTable("select top 1 c.CustomerID from Customer c inner join CustomerType ct on c.CustTypeID=ct.CustomerTypeID where c.CustomerID=" + ID + " and ct.TypeAttribute='safe' "))
                 {
-                    StrRight = false;
+                    bSuccess = false;
                     Msg = "该客户已封存,不需要重复封存";
                 }
 
             }
          
-            if (StrRight)
+            if (bSuccess)
             {
                 try
                 {

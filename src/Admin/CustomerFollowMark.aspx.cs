@@ -61,50 +61,50 @@ namespace Elrorex
         {
             //取得grid的数据行
             GridViewRow dr = GridView1.Rows[e.RowIndex];
-            string MenuID = GridView1.DataKeys[e.RowIndex].Value.ToString();
+            string FollMarkID = GridView1.DataKeys[e.RowIndex].Value.ToString();
             //取得跟进备注和状态
-            string MenuName = ((TextBox)dr.Cells[0].Controls[0]).Text.ToString().Trim();
+            string FollMarkName = ((TextBox)dr.Cells[0].Controls[0]).Text.ToString().Trim();
             string State = ((DropDownList)dr.FindControl("DDLState")).SelectedValue.ToString();
-            bool flag = true;
+            bool bSuccess = true;
             string MsgString = "";
             //输入是否有效
-            MenuName = cf.InitString(MenuName);
-            if (MenuName == "")
+            FollMarkName = cf.InitString(FollMarkName);
+            if (FollMarkName == "")
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "请输入跟进备注";
             }
-            else if (MenuName.Length > 20)
+            else if (FollMarkName.Length > 20)
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "跟进备注不得大于20字";
             }
-            else if (db.IsExistInTable("select top 1 CustFollMarkID from CustomerFollowMark where CustFollMarkID<>'" + MenuID + "' and FollMarkName='" + MenuName + "' "))
+            else if (db.IsExistInTable("select top 1 CustFollMarkID from CustomerFollowMark where CustFollMarkID<>'" + FollMarkID + "' and FollMarkName='" + FollMarkName + "' "))
             {
-                flag = false;
-                MsgString = "跟进备注[" + MenuName + "]重复，编辑失败";
+                bSuccess = false;
+                MsgString = "跟进备注[" + FollMarkName + "]重复，编辑失败";
             }
             //检查状态
-            if (flag && (State != "Y") && (State != "N"))
+            if (bSuccess && (State != "Y") && (State != "N"))
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "状态值设定错误";
             }
             //通过更新
-            if (flag)
+            if (bSuccess)
             {
                 try
                 {
                     string OpDate = String.Format("{0:yyyy-MM-dd HH:mm:ss}", System.DateTime.Now);
-                    string strsql = " update CustomerFollowMark set FollMarkName='" + MenuName + "',State='" + State + "' where CustFollMarkID='" + MenuID + "' ";
+                    string strsql = " update CustomerFollowMark set FollMarkName='" + FollMarkName + "',State='" + State + "' where CustFollMarkID='" + FollMarkID + "' ";
                     db.ExcuteCommandSql(strsql);
                     GridView1.EditIndex = -1;
                     ShowData();
-                    LabMsg.Text = "编辑跟进备注成功[" + MenuName + "]";
+                    LabMsg.Text = "编辑跟进备注成功[" + FollMarkName + "]";
                 }
                 catch (Exception ex)
                 {
-                    LabMsg.Text = "编辑跟进备注失败[" + MenuName + "]" + ex.Message.ToString();
+                    LabMsg.Text = "编辑跟进备注失败[" + FollMarkName + "]" + ex.Message.ToString();
                     this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "", "ChangeMsgClass('Danger')", true);
                 }
             }
@@ -134,38 +134,38 @@ namespace Elrorex
 
         protected void GridView1_RowDeleting(object sender, GridViewDeleteEventArgs e)
         {
-            bool flag = true;
+            bool bSuccess = true;
             string MsgString = "";
-            string MenuID = GridView1.DataKeys[e.RowIndex].Value.ToString();
+            string FollMarkID = GridView1.DataKeys[e.RowIndex].Value.ToString();
             try
             {
                 //先检查是否可以删除,判断客户资料是否在此备注下
                 string strsql = @" select cf.CustFollID from CustomerFollow cf
                                 inner join Customer c on c.CustomerID=cf.CustomerID
-                                where cf.CFFollowMark=" + MenuID + " and c.State='Y' ";
+                                where cf.CFFollowMark=" + FollMarkID + " and c.State='Y' ";
                 if (db.IsExistInTable(strsql))
                 {
-                    flag = false;
+                    bSuccess = false;
                     MsgString = "刪除一个跟进备注失败[" + GridView1.Rows[e.RowIndex].Cells[0].Text.ToString() + "],其下有客户资料";
                     this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "", "ChangeMsgClass('Danger')", true);
                 }
 
-                if (flag)
+                if (bSuccess)
                 {
-                    strsql = " delete from CustomerFollowMark where CustFollMarkID='" + MenuID + "' ";
+                    strsql = " delete from CustomerFollowMark where CustFollMarkID='" + FollMarkID + "' ";
                     db.ExcuteCommandSql(strsql);
-                    string MenuName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
+                    string FollMarkName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
                     GridView1.EditIndex = -1;
                     ShowData();
-                    MsgString = "刪除一个跟进备注成功[" + MenuName + "]";
+                    MsgString = "刪除一个跟进备注成功[" + FollMarkName + "]";
                 }
             }
             catch
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "刪除一个跟进备注失败[" + GridView1.Rows[e.RowIndex].Cells[0].Text.ToString() + "]";
             }
-            if (flag)
+            if (bSuccess)
             {
                 LabMsg.Text = MsgString;
                 this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "", "ChangeMsgClass('Info')", true);
@@ -204,7 +204,7 @@ namespace Elrorex
 
         protected void BT_Add_Click(object sender, EventArgs e)
         {
-            bool flag = true;
+            bool bSuccess = true;
             string MsgString = "";
 
             string FollMarkName = TxtGradeName.Text.ToString();
@@ -213,27 +213,27 @@ namespace Elrorex
             FollMarkName = cf.InitString(FollMarkName);
             if (FollMarkName == "")
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "请输入跟进备注";
             }
             else if (FollMarkName.Length > 20)
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "跟进备注不得大于20字";
             }
             else if (db.IsExistInTable("select top 1 CustFollMarkID from CustomerFollowMark where FollMarkName='" + FollMarkName + "' "))
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "跟进备注[" + FollMarkName + "]已存在，不允许添加";
             }
             //检查状态
-            if (flag && (State != "Y") && (State != "N"))
+            if (bSuccess && (State != "Y") && (State != "N"))
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "状态值设定错误";
             }
 
-            if (flag)
+            if (bSuccess)
             {
                 try
                 {

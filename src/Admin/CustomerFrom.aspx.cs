@@ -105,9 +105,9 @@ namespace Elrorex
             {
                 try
                 {
-                    string step = " update CustomerFrom set FromName='" + fromName + "',State='" + state + "' " +
+                    string myQuery = " update CustomerFrom set FromName='" + fromName + "',State='" + state + "' " +
                                   " where CustFromID='" + ID + "' ";
-                    db.ExcuteCommandSql(step);
+                    db.ExcuteCommandSql(myQuery);
 
                     GridView1.EditIndex = -1;
 
@@ -168,13 +168,13 @@ namespace Elrorex
 
                     db.ExcuteCommandSql(myQuery);
 
-                    string tempInfo = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
+                    string fromName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
 
                     GridView1.EditIndex = -1;
 
                     ShowData();
 
-                    strInfo = "刪除一个客户来源成功[" + tempInfo + "]";
+                    strInfo = "刪除一个客户来源成功[" + fromName + "]";
                 }
             }
             catch

@@ -176,37 +176,37 @@ namespace Elrorex
 
         protected void BT_Add_Click(object sender, EventArgs e)
         {
-            bool flag = true;
+            bool bSuccess = true;
             string MsgString = "";
 
             string CustID = DDLCustID_Add.SelectedValue.ToString();
             string PhotoDetail = cf.InitString(TxtPhotoDetail_Add.Text.ToString());
-            string SmallPhoto = string.Empty;
-            string BigPhoto = string.Empty;
+            string PhotoFileName = string.Empty;
+            string PhotoThumbName = string.Empty;
             string CustName = string.Empty;
             if (CustID == "")
             {
-                flag = false;
+                bSuccess = false;
                 MsgString = "请选择客户姓名";
             }
             else
             {
                 CustName = DDLCustID_Add.SelectedItem.ToString();
             }
-            if (flag)
+            if (bSuccess)
             {
                 if (PhotoDetail == "")
                 {
-                    flag = false;
+                    bSuccess = false;
                     MsgString = "请输入照片说明";
                 }
                 else if (PhotoDetail.Length > 50)
                 {
-                    flag = false;
+                    bSuccess = false;
                     MsgString = "照片说明不得大于50字";
                 }
             }
-            if (flag)
+            if (bSuccess)
             {
                 string ThumbFileName = string.Empty;
                 string FileName = string.Empty;
@@ -218,23 +218,23 @@ namespace Elrorex
 
                     if (pu.UpLoadImage(FacePhoto_Edit, strPath, "thumb_", 150, 150, 1000, out FileName, out ThumbFileName, false))
                     {
-                        SmallPhoto = FileName;
-                        BigPhoto = ThumbFileName;
+                        PhotoFileName = FileName;
+                        PhotoThumbName = ThumbFileName;
                     }
                     else
                     {
-                        flag = false;
+                        bSuccess = false;
                         MsgString = ThumbFileName;
                     }
                 }
                 else
                 {
-                    flag = false;
+                    bSuccess = false;
                     MsgString = "请选择照片";
                 }
             }
             //再添加
-            if (flag)
+            if (bSuccess)
             {
                 try
                 {
@@ -242,7 +242,7 @@ namespace Elrorex
                     sbInsert.AppendFormat(@" insert into CustomerPhoto(CustPhoID,CustomerID,CreateUserID
                                             ,PhotoFileName,PhotoThumbName,PhotoDetail)");
                     sbInsert.AppendFormat(@" values({0},{1},{2} ", at.AutoNewStrID(), CustID, ar.GetIDByUserID("admin"));
-                    sbInsert.AppendFormat(@" ,'{0}','{1}','{2}') ", SmallPhoto, BigPhoto, PhotoDetail);
+                    sbInsert.AppendFormat(@" ,'{0}','{1}','{2}') ", PhotoFileName, PhotoThumbName, PhotoDetail);
                     db.ExcuteCommandSql(sbInsert.ToString());
                     LabMsg.Text = "添加客户照片成功[" + CustName + "]";
                     TxtPhotoDetail_Add.Text = "";

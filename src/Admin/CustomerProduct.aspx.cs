@@ -105,9 +105,9 @@ namespace Elrorex
             {
                 try
                 {
-                    string step = " update CustomerProduct set ProductName='" + productName + "',State='" + state + "' " +
+                    string myQuery = " update CustomerProduct set ProductName='" + productName + "',State='" + state + "' " +
                                   " where CustomerProductID='" + ID + "' ";
-                    db.ExcuteCommandSql(step);
+                    db.ExcuteCommandSql(myQuery);
 
                     GridView1.EditIndex = -1;
 
@@ -168,13 +168,13 @@ namespace Elrorex
 
                     db.ExcuteCommandSql(myQuery);
 
-                    string tempInfo = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
+                    string productName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
 
                     GridView1.EditIndex = -1;
 
                     ShowData();
 
-                    strInfo = "刪除一个意向产品成功[" + tempInfo + "]";
+                    strInfo = "刪除一个意向产品成功[" + productName + "]";
                 }
             }
             catch

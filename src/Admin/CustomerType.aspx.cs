@@ -109,9 +109,9 @@ namespace Elrorex
             {
                 try
                 {
-                    string step = " update CustomerType set TypeName='" + typeName + "',State='" + state + "',TypeAttribute='"+typeAttribute+"' " +
+                    string myQuery = " update CustomerType set TypeName='" + typeName + "',State='" + state + "',TypeAttribute='"+typeAttribute+"' " +
                                   " where CustomerTypeID='" + ID + "' ";
-                    db.ExcuteCommandSql(step);
+                    db.ExcuteCommandSql(myQuery);
 
                     GridView1.EditIndex = -1;
 
@@ -172,13 +172,13 @@ namespace Elrorex
 
                     db.ExcuteCommandSql(myQuery);
 
-                    string tempInfo = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
+                    string typeName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
 
                     GridView1.EditIndex = -1;
 
                     ShowData();
 
-                    strInfo = "刪除一个客户类型成功[" + tempInfo + "]";
+                    strInfo = "刪除一个客户类型成功[" + typeName + "]";
                 }
             }
             catch

@@ -226,19 +226,19 @@ namespace Elrorex
         {
             bool IsSave = true;
             string note = "";
-            string txtDate = TxtDelayDays.Text.ToString();
+            string strDelayDays = TxtDelayDays.Text.ToString();
             string strComment = cf.InitString(TxtCustomerTransName_C.Text.ToString());
-            if (txtDate == "")
+            if (strDelayDays == "")
             {
                 IsSave = false;
                 note = "请输入延期天数";
             }
-            else if (!cf.IsNumeric(txtDate))
+            else if (!cf.IsNumeric(strDelayDays))
             {
                 IsSave = false;
                 note = "延期天数必须为数字";
             }
-            else if (int.Parse(txtDate) <= 0)
+            else if (int.Parse(strDelayDays) <= 0)
             {
                 IsSave = false;
                 note = "延期天数必须大于0";
@@ -262,7 +262,7 @@ namespace Elrorex
                 {
                     string CreateUserID = ar.GetIDByUserID("admin");
                     long CSID = at.AutoNewStrID();//变更单号
-                    bool SaveCheck2 = false;//保存了客户转户记录
+                    bool IsSaveItem = false;//保存了客户转户记录
                     int allCount = GridView2.Rows.Count;
                     int saveCount = 0;
                     StringBuilder sbSql = new StringBuilder();
@@ -278,11 +278,11 @@ namespace Elrorex
                             sbSql.AppendFormat(@" insert into ChangeSetItem(ID,ChangeSetID,ItemID,State)", CSID);
                             sbSql.AppendFormat(@" values({0},{1},{2},'Y') ", at.AutoNewStrID(), CSID, strCustomerID);
                             this.db.ExcuteCommandSql(sbSql.ToString());
-                            SaveCheck2 = true;
+                            IsSaveItem = true;
                             saveCount++;
                         }
                     }
-                    if (SaveCheck2)
+                    if (IsSaveItem)
                     {
                         //表1
                         sbSql.Clear();
@@ -293,7 +293,7 @@ namespace Elrorex
                         sbSql.AppendFormat(@" values({0},'{1}' ", CSID, strComment);
                         sbSql.AppendFormat(@" ,'{0}','{1}' ", CreateUserID, "Y");
                         sbSql.AppendFormat(@" ,'{0}',{1} ", "C", 0);
-                        sbSql.AppendFormat(@" ,'{0}',{1} )", "N", txtDate);
+                        sbSql.AppendFormat(@" ,'{0}',{1} )", "N", strDelayDays);
                         this.db.ExcuteCommandSql(sbSql.ToString());
 
                         if (saveCount >= allCount)
@@ -358,7 +358,7 @@ namespace Elrorex
             if (dtCustomer.Rows.Count > 0)
             {
                 GridViewRow row = GridView1.Rows[checkid];
-                string strSongickey = GridView1.DataKeys[checkid].Value.ToString();
+                string strCustomerID = GridView1.DataKeys[checkid].Value.ToString();
                 PanelData.Visible = false;
                 PanelTrans.Visible = true;
                 PanelTransAll.Visible = false;
@@ -399,19 +399,19 @@ namespace Elrorex
         {
             bool IsSave = true;
             string note = "";
-            string txtDate = TxtDelayDays_P.Text.ToString();
+            string strDelayDays = TxtDelayDays_P.Text.ToString();
             string strComment = cf.InitString(TxtCustomerTransName_P.Text.ToString());
-            if (txtDate == "")
+            if (strDelayDays == "")
             {
                 IsSave = false;
                 note = "请输入延期天数";
             }
-            else if (!cf.IsNumeric(txtDate))
+            else if (!cf.IsNumeric(strDelayDays))
             {
                 IsSave = false;
                 note = "延期天数必须为数字";
             }
-            else if (int.Parse(txtDate) <= 0)
+            else if (int.Parse(strDelayDays) <= 0)
             {
                 IsSave = false;
                 note = "延期天数必须大于0";
@@ -436,7 +436,7 @@ namespace Elrorex
                     string CreateUserID = ar.GetIDByUserID("admin");
                     long CSID = at.AutoNewStrID();//变更单号
 
-                    bool SaveCheck2 = false;//保存了客户转户记录
+                    bool IsSaveItem = false;//保存了客户转户记录
                     int allCount = GridView3.Rows.Count;
                     int saveCount = 0;
                     StringBuilder sbSql = new StringBuilder();
@@ -452,11 +452,11 @@ namespace Elrorex
                             sbSql.AppendFormat(@" insert into ChangeSetItem(ID,ChangeSetID,ItemID,State)", CSID);
                             sbSql.AppendFormat(@" values({0},{1},{2},'Y') ", at.AutoNewStrID(), CSID, strCustomerID);
                             this.db.ExcuteCommandSql(sbSql.ToString());
-                            SaveCheck2 = true;
+                            IsSaveItem = true;
                             saveCount++;
                         }
                     }
-                    if (SaveCheck2)
+                    if (IsSaveItem)
                     {
                         //表1
                         sbSql.Clear();
@@ -467,7 +467,7 @@ namespace Elrorex
                         sbSql.AppendFormat(@" values({0},'{1}' ", CSID, strComment);
                         sbSql.AppendFormat(@" ,'{0}','{1}' ", CreateUserID, "Y");
                         sbSql.AppendFormat(@" ,'{0}',{1} ", "C", 0);
-                        sbSql.AppendFormat(@" ,'{0}',{1} )", "N", txtDate);
+                        sbSql.AppendFormat(@" ,'{0}',{1} )", "N", strDelayDays);
                         this.db.ExcuteCommandSql(sbSql.ToString());
 
                         if (saveCount >= allCount)

@@ -34,7 +34,7 @@ namespace Elrorex
         {
             string id = Request.Form["cpid"];
             System.Text.StringBuilder strb = new System.Text.StringBuilder();
-            bool flag = false;
+            bool bSuccess = false;
             long photoID;
             if (string.IsNullOrEmpty(id))
             {
@@ -69,16 +69,16 @@ namespace Elrorex
 
                     if (pu.DoDeletePhoto(StrPath, StrPhotoName) && pu.DoDeletePhoto(StrPath, StrThumbName))
                     {
-                        flag = true;
+                        bSuccess = true;
                     }
                     
-                    if (flag)
+                    if (bSuccess)
                     {
                         strb.Clear();
                         strb.AppendFormat(@" delete from CustomerPhoto where CustPhoID={0}", long.Parse(id));
                         db.ExcuteCommandSql(strb.ToString());
                     }
-                    return flag;
+                    return bSuccess;
                 }
                 catch
                 {

@@ -153,15 +153,15 @@ namespace Elrorex
             {
                 try
                 {
-                    int cStrNum = GridView2.Rows.Count;
-                    int chgNumberSum = 0;
-                    string strDateFormat = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
+                    int RowCount = GridView2.Rows.Count;
+                    int ChangeCount = 0;
+                    string strDateNow = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
 
                     StringBuilder sb = new StringBuilder();
-                    for (int RowIndex = 0; RowIndex < cStrNum; RowIndex++)
+                    for (int RowIndex = 0; RowIndex < RowCount; RowIndex++)
                     {
                         GridViewRow row = GridView2.Rows[RowIndex];
-                        string cStrTelNumberID = GridView2.DataKeys[RowIndex].Value.ToString();
+                        string ChangeSetItemID = GridView2.DataKeys[RowIndex].Value.ToString();
 
                         // Only rows whose State cell (column 5) is exactly "Y" count. Inactive
                         // rows also have their checkbox hidden in GridView2_RowDataBound, so the
@@ -169,12 +169,12 @@ namespace Elrorex
                         if (((CheckBox)row.Cells[0].FindControl("CheckSelect")).Checked && row.Cells[5].Text.ToString().Equals("Y"))
                         {
                             sb.Clear();
-                            sb.AppendFormat(" update ChangeSetItem set State='N',EditDate='" + strDateFormat + "' where ID={0} ", cStrTelNumberID.Replace("'", "''"));
+                            sb.AppendFormat(" update ChangeSetItem set State='N',EditDate='" + strDateNow + "' where ID={0} ", ChangeSetItemID.Replace("'", "''"));
                             db.ExcuteCommandSql(sb.ToString());
                             // Each checked active item is updated in its own statement with no
                             // shared transaction, so an exception partway leaves the earlier rows
                             // already set to 'N'.
-                            chgNumberSum++;
+                            ChangeCount++;
                         }
                     }
 
@@ -187,19 +187,19 @@ namespace Elrorex
                                             and NOT EXISTS (
                                                     select csi.ID from ChangeSetItem csi
                                                     WHERE csi.ChangeSetID =DelayDay.DelayDayID and csi.State='Y'
-                                                    )", ID, strDateFormat);
+                                                    )", ID, strDateNow);
                     db.ExcuteCommandSql(sb.ToString());
 
-                    // cStrNum counts every bound row, including inactive ones that cannot be
+                    // RowCount counts every bound row, including inactive ones that cannot be
                     // selected. So the "all succeeded" message appears only when every listed row
                     // was active and checked, e.g. 5 rows with 5 changed.
-                    if (chgNumberSum >= cStrNum)
+                    if (ChangeCount >= RowCount)
                     {
-                        LabMsg.Text = "共计[" + cStrNum + "]个客户取消延期成功";
+                        LabMsg.Text = "共计[" + RowCount + "]个客户取消延期成功";
                     }
                     else
                     {
-                        LabMsg.Text = "共计[" + cStrNum + "]个客户,[" + chgNumberSum + "]个客户取消延期成功";
+                        LabMsg.Text = "共计[" + RowCount + "]个客户,[" + ChangeCount + "]个客户取消延期成功";
                     }
                     // This reloads the detail rows with the row index stored at open time. That
                     // index points into GridView1's current page, so it assumes the list has not

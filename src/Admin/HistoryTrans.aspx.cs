@@ -251,7 +251,7 @@ namespace Elrorex
             this.GridView2.DataBind();
             this.LabUserName.Text = this.GridView1.Rows[RowIndexID].Cells[0].Text.ToString();
             this.LabCreateDate.Text = this.GridView1.Rows[RowIndexID].Cells[1].Text.ToString();
-            this.LabCustomerTransName.Text = ((System.Web.UI.WebControls.TextBox)(object)this.GridView1.Rows[RowIndexID].FindControl("TxtCustomerTransName")).Text.ToString().Trim();
+            this.LabCustomerTransName.Text = ((TextBox)this.GridView1.Rows[RowIndexID].FindControl("TxtCustomerTransName")).Text.ToString().Trim();
             this.LabChangeDate.Text = this.GridView1.Rows[RowIndexID].Cells[3].Text.Length < 10 ? "<未接收>" : this.GridView1.Rows[RowIndexID].Cells[3].Text.ToString();
             this.LabChangeUser.Text = dt.Rows[0]["ChangeUserName"].ToString();
             this.LabCheckState.Text = this.GridView1.Rows[RowIndexID].Cells[2].Text.ToString();

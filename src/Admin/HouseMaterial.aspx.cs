@@ -68,19 +68,19 @@ namespace Elrorex
         {
             System.Web.UI.WebControls.GridViewRow gr = GridView1.Rows[e.RowIndex];
             string intID = GridView1.DataKeys[e.RowIndex].Value.ToString();
-            string GradeName = ((System.Web.UI.WebControls.TextBox)(gr.Cells[0].Controls[0])).Text.ToString().Trim();
+            string MaterialName = ((System.Web.UI.WebControls.TextBox)(gr.Cells[0].Controls[0])).Text.ToString().Trim();
             string myState = ((System.Web.UI.WebControls.DropDownList)gr.FindControl("DDLState")).SelectedValue.ToString();
             //检查资料正确性
             bool bSuccess = true;
             string strMsg = "";
-            GradeName = cf.InitString(GradeName);
-            if (GradeName == "")
+            MaterialName = cf.InitString(MaterialName);
+            if (MaterialName == "")
             { bSuccess = false; strMsg = "请输入装修建材"; }
-            else if (GradeName.Length > 20)
+            else if (MaterialName.Length > 20)
             { bSuccess = false; strMsg = "装修建材不得大于20字"; }
             else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialID<>@ID and HouseMaterialName=@Name ",
-                new SqlParameter("@ID", intID), new SqlParameter("@Name", GradeName)))
-            { bSuccess = false; strMsg = "装修建材[" + GradeName + "]重复，编辑失败"; }
+                new SqlParameter("@ID", intID), new SqlParameter("@Name", MaterialName)))
+            { bSuccess = false; strMsg = "装修建材[" + MaterialName + "]重复，编辑失败"; }
             if (bSuccess && myState != "Y" && myState != "N")
             { bSuccess = false; strMsg = "状态值设定错误"; }
             //写进数据库
@@ -90,14 +90,14 @@ namespace Elrorex
                 {
                     //编辑资料
                     string str = " update HouseMaterial set HouseMaterialName=@Name,State=@State where HouseMaterialID=@ID ";
-                    db.ExcuteCommandSql(str, new SqlParameter("@Name", GradeName), new SqlParameter("@State", myState), new SqlParameter("@ID", intID));
+                    db.ExcuteCommandSql(str, new SqlParameter("@Name", MaterialName), new SqlParameter("@State", myState), new SqlParameter("@ID", intID));
                     GridView1.EditIndex = -1;
                     ShowData();
-                    LabMsg.Text = "编辑装修建材成功[" + GradeName + "]";
+                    LabMsg.Text = "编辑装修建材成功[" + MaterialName + "]";
                 }
                 catch (Exception eMsg)
                 {
-                    LabMsg.Text = "编辑装修建材失败[" + GradeName + "]" + eMsg.Message.ToString();
+                    LabMsg.Text = "编辑装修建材失败[" + MaterialName + "]" + eMsg.Message.ToString();
                     Page.ClientScript.RegisterStartupScript(Page.GetType(), "", "ChangeMsgClass('Danger')", true);
                 }
             }
@@ -137,10 +137,10 @@ namespace Elrorex
                     //删除主资料
                     string sql = " delete from HouseMaterial where HouseMaterialID='" + intID + "' ";
                     db.ExcuteCommandSql(sql);
-                    string GradeName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
+                    string MaterialName = GridView1.Rows[e.RowIndex].Cells[0].Text.ToString();
                     GridView1.EditIndex = -1;
                     ShowData();
-                    strMsg = "刪除一个装修建材成功[" + GradeName + "]";
+                    strMsg = "刪除一个装修建材成功[" + MaterialName + "]";
                 }
             }
             catch
@@ -187,15 +187,15 @@ namespace Elrorex
             //检查资料正确性
             bool bSuccess = true;
             string strMsg = "";
-            string GradeName = TxtGradeName.Text.ToString();
+            string MaterialName = TxtGradeName.Text.ToString();
             string myState = DDLState.Text.ToString();
-            GradeName = cf.InitString(GradeName);
-            if (GradeName == "")
+            MaterialName = cf.InitString(MaterialName);
+            if (MaterialName == "")
             { bSuccess = false; strMsg = "请输入装修建材"; }
-            else if (GradeName.Length > 20)
+            else if (MaterialName.Length > 20)
             { bSuccess = false; strMsg = "装修建材不得大于20字"; }
-            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialName=@Name ", new SqlParameter("@Name", GradeName)))
-            { bSuccess = false; strMsg = "装修建材[" + GradeName + "]已存在，不允许添加"; }
+            else if (db.IsExistInTable("select top 1 HouseMaterialID from HouseMaterial where HouseMaterialName=@Name ", new SqlParameter("@Name", MaterialName)))
+            { bSuccess = false; strMsg = "装修建材[" + MaterialName + "]已存在，不允许添加"; }
             if (bSuccess && myState != "Y" && myState != "N")
             { bSuccess = false; strMsg = "状态值设定错误"; }
             //写进数据库
@@ -206,15 +206,15 @@ namespace Elrorex
                     StringBuilder sb = new StringBuilder();
                     sb.Append(@" insert into HouseMaterial(HouseMaterialID,HouseMaterialName,State,CreateUserID) 
                                     values(@ID,@Name,@State,@CreateUserID) ");
-                    db.ExcuteCommandSql(sb.ToString(), new SqlParameter("@ID", at.AutoNewStrID()), new SqlParameter("@Name", GradeName),
+                    db.ExcuteCommandSql(sb.ToString(), new SqlParameter("@ID", at.AutoNewStrID()), new SqlParameter("@Name", MaterialName),
                                     new SqlParameter("@State", myState), new SqlParameter("@CreateUserID", ar.GetIDByUserID("admin")));
-                    LabMsg.Text = "添加装修建材成功[" + GradeName + "]";
+                    LabMsg.Text = "添加装修建材成功[" + MaterialName + "]";
                     TxtGradeName.Text = "";
                     DDLState.Text = "";
                 }
                 catch (Exception eMsg)
                 {
-                    LabMsg.Text = "添加装修建材失败[" + GradeName + "]" + eMsg.Message.ToString();
+                    LabMsg.Text = "添加装修建材失败[" + MaterialName + "]" + eMsg.Message.ToString();
                     Page.ClientScript.RegisterStartupScript(Page.GetType(), "", "ChangeMsgClass('Danger')", true);
                 }
             }

@@ -828,11 +828,11 @@ namespace Elrorex
             for (int i = 0; i < this.GridView1.Rows.Count; i++)
             {
                 CheckBox chk = (CheckBox)this.GridView1.Rows[i].Cells[0].FindControl("CheckSelect");
-                String dataKeyAlias = GridView1.DataKeys[i].Value.ToString();
+                String dataKey = GridView1.DataKeys[i].Value.ToString();
                 if (chk.Checked == true)
                 {
                     count++;
-                    chkData.Add(dataKeyAlias);
+                    chkData.Add(dataKey);
                 }
             }
              

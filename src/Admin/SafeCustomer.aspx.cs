@@ -335,7 +335,7 @@ namespace Elrorex
                     ar.SiteCycleDays();
                     long lCustTrans = 0;
                     string sCurrentTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-                    List<string> LS = new List<string>();
+                    List<string> listSql = new List<string>();
                     StringBuilder sb = new StringBuilder();
                     sb.AppendFormat("select CustTrans+1 from Customer where CustomerID={0}", lCustomerID);
                     SqlDataReader dr = db.ExcuteReader(sb.ToString());
@@ -358,7 +358,7 @@ namespace Elrorex
                     sb.AppendFormat(@" update Customer set CustTrans={0},CustTypeID={1},EditUserID={2},EditDate='{3}',LastFollowDate='{3}',
                                                             CurrentDays=CycleDays,BelongUserID={4},DelayDays=0,IsDayStart='Y' ", lCustTrans, long.Parse(sCustTypeID), sCreateUserID, sCurrentTime,long.Parse(sUserID));
                     sb.AppendFormat(" where CustomerID={0}", lCustomerID);
-                    LS.Add(sb.ToString());
+                    listSql.Add(sb.ToString());
 
                     sb.Clear();
                     sb.AppendFormat(@"INSERT INTO CustomerFollow
@@ -368,9 +368,9 @@ namespace Elrorex
                                          {0},CustomerID,{1},CFFollowType,CFHouseModel,CFDecorateProgress
                                          ,CFProperty,CFStage,{6},'{2}','ACTI',{3}
                                       FROM CustomerFollow WHERE CustomerID={4} and CFTrans={5} ", at.AutoNewStrID(), lCustTrans, "激活封存客户", sCreateUserID, lCustomerID, lCustTrans - 1, long.Parse(sCustTypeID));
-                    LS.Add(sb.ToString());
+                    listSql.Add(sb.ToString());
 
-                    if (db.ExecuteSqlTran(LS) > 0)
+                    if (db.ExecuteSqlTran(listSql) > 0)
                     {
                         LabMsg.Text = "激活客户成功[" + sCustName + "]";
                     }
@@ -396,9 +396,9 @@ namespace Elrorex
         {
             bool isRight = true;
             string sErr = "";
-            int iSucceed = 0;
+            int iSelected = 0;
 
-            List<string> LS = new List<string>();
+            List<string> listKey = new List<string>();
 
             string sql = "";
             for (int i = 0; i < GridView1.Rows.Count; i++)
@@ -407,13 +407,13 @@ namespace Elrorex
                 string skey = GridView1.DataKeys[i].Value.ToString();
                 if (cb.Checked)
                 {
-                    iSucceed++;
-                    LS.Add(skey);
+                    iSelected++;
+                    listKey.Add(skey);
                 }
             }
             if (isRight)
             {
-                if (iSucceed == 0)
+                if (iSelected == 0)
                 {
                     isRight = false;
                     sErr = "请勾选需要删除的数据";
@@ -423,7 +423,7 @@ namespace Elrorex
                     try
                     {
 
-                        foreach (string s in LS)
+                        foreach (string s in listKey)
                         {
                             if (!(s == ""))
                             {
@@ -432,13 +432,13 @@ namespace Elrorex
                             }
                         }
                         ShowData();
-                        sErr = "删除[" + iSucceed + "]笔数据成功";
+                        sErr = "删除[" + iSelected + "]笔数据成功";
 
                     }
                     catch (Exception ex)
                     {
                         isRight = false;
-                        sErr = "删除数据失败[" + iSucceed + "]" + ex.Message.ToString();
+                        sErr = "删除数据失败[" + iSelected + "]" + ex.Message.ToString();
                     }
                 }
             }

@@ -76,7 +76,7 @@ namespace Elrorex
             string State = DDLState.SelectedValue.ToString();
             bool IsVal = true;
             string Msg = "";
-            string ErrMsg = "";
+            string FileName = "";
             string NewFaceImage = "";
 
             UserName = cf.InitString(UserName);
@@ -132,18 +132,18 @@ namespace Elrorex
             //如果有新照片文件上传
             if (IsVal == true)
             {
-                string SaveBigImgErrMsg = string.Empty;
+                string ThumbNameOrErrMsg = string.Empty;
                 if (!string.IsNullOrEmpty(FacePhoto_Edit.Value))
                 {
                     string userPath = string.Format("~/Images/Face/{0}/", "admin");
-                    if (p.UpLoadImage(FacePhoto_Edit, userPath, "thumb_", 100, 100, 500, out ErrMsg, out SaveBigImgErrMsg, true))
+                    if (p.UpLoadImage(FacePhoto_Edit, userPath, "thumb_", 100, 100, 500, out FileName, out ThumbNameOrErrMsg, true))
                     {
-                        NewFaceImage = SaveBigImgErrMsg;
+                        NewFaceImage = ThumbNameOrErrMsg;
                     }
                     else
                     {
                         IsVal = false;
-                        Msg = SaveBigImgErrMsg;
+                        Msg = ThumbNameOrErrMsg;
                     }
                 }
             }

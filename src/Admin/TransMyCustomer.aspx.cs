@@ -740,8 +740,8 @@ namespace Elrorex
                 {
                     //查看客户信息
                     String ID = e.CommandArgument.ToString();
-                    String Page = "~/Public/ViewCustomer.aspx?ID=" + ID;
-                    at.RedirectForView(Response, Page, "_blank",
+                    String url = "~/Public/ViewCustomer.aspx?ID=" + ID;
+                    at.RedirectForView(Response, url, "_blank",
                         @"'toolbar=0,scrollbars=1,status=0,menubar=0,resizable=1,top=0,left=0,height=800,width=1000");
                     LabMsg.Text = "请至打开的新窗口查看";
                 }

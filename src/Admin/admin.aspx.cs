@@ -196,8 +196,8 @@ namespace Elrorex
                     if (ddlRoleName != null)
                     {
                         //设置角色名称的selectedIndex
-                        string rname = dr["RoleID"].ToString();
-                        ListItem item = ddlRoleName.Items.FindByValue(rname.ToString());
+                        string roleID = dr["RoleID"].ToString();
+                        ListItem item = ddlRoleName.Items.FindByValue(roleID.ToString());
                         if (item != null)
                         {
                             ddlRoleName.SelectedIndex = -1;
