@@ -34,10 +34,10 @@ namespace Elrorex
             //#用户头像路径
             FaceImagePath = p.FormatUserFacePathForSrc("admin", ar.GetFaceImageByUserID("admin"));
 
-            App_Code.Menu m1 = new App_Code.Menu();
-            m1.PageType = "admin";
-            m1.UserID = ar.GetIDByUserID("admin");
-            MenuTree = m1.LoadMenu();
+            App_Code.Menu menu = new App_Code.Menu();
+            menu.PageType = "admin";
+            menu.UserID = ar.GetIDByUserID("admin");
+            MenuTree = menu.LoadMenu();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Elrorex
 
         protected void ShowData()
         {
-            bool flag = true;
+            bool bSuccess = true;
             string ErrMsg = "";
             try
             {
@@ -32,12 +32,12 @@ namespace Elrorex
 
                 if (myToolCheck.IsNullOrEmpty(ID))
                 {
-                    flag = false;
+                    bSuccess = false;
                     ErrMsg = "无效的参数";
                 }
                 else if (!myToolCheck.IsNumeric(ID))
                 {
-                    flag = false;
+                    bSuccess = false;
                     ErrMsg = "无效的参数";
                 }
                 else
@@ -85,7 +85,7 @@ namespace Elrorex
 
                     else
                     {
-                        flag = false;
+                        bSuccess = false;
                         ErrMsg = "请求的客户投诉资料不存在";
                     }
                     dr.Close();
@@ -95,11 +95,11 @@ namespace Elrorex
             }
             catch (Exception ex)
             {
-                flag = false;
+                bSuccess = false;
                 ErrMsg = "Error! " + ex.Message.ToString();
             }
 
-            if (!flag)
+            if (!bSuccess)
             {
                 ShowUI myUI = new ShowUI();
                 myUI.ShowPagePublic(ErrMsg);

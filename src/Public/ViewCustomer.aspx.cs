@@ -23,7 +23,7 @@ namespace Elrorex
 
         protected void ShowData()
         {
-            bool flag = true;
+            bool bSuccess = true;
             string ErrMsg = "";
             try
             {
@@ -33,12 +33,12 @@ namespace Elrorex
 
                 if (myToolCheck.IsNullOrEmpty(ID))
                 {
-                    flag = false;
+                    bSuccess = false;
                     ErrMsg = "无效的参数";
                 }
                 else if (!myToolCheck.IsNumeric(ID))
                 {
-                    flag = false;
+                    bSuccess = false;
                     ErrMsg = "无效的参数";
                 }
                 else
@@ -81,13 +81,13 @@ namespace Elrorex
                     {
                         GridView1.DataSource = myDataTable;
                         GridView1.DataBind();
-                        UserInfo di=ar.GetUserInfo();
+                        UserInfo userInfo=ar.GetUserInfo();
                        
                         LabCustName.Text = myDataTable.Rows[0]["CustName"].ToString();
                         LabCustFrom.Text = myDataTable.Rows[0]["FromName"].ToString();
                         LabCustProduct.Text = myDataTable.Rows[0]["ProductName"].ToString();
 
-                        if (di.AdminType=="saler" && di.ID!=myDataTable.Rows[0]["BelongUserID"].ToString())
+                        if (userInfo.AdminType=="saler" && userInfo.ID!=myDataTable.Rows[0]["BelongUserID"].ToString())
                         {
                             LabCustPhone.Text = "***";
                             LabCustQQ.Text = "***";
@@ -140,7 +140,7 @@ namespace Elrorex
 
                     else
                     {
-                        flag = false;
+                        bSuccess = false;
                         ErrMsg = "请求的客户完整资料不存在";
                     }
 
@@ -149,11 +149,11 @@ namespace Elrorex
             }
             catch (Exception ex)
             {
-                flag = false;
+                bSuccess = false;
                 ErrMsg = "Error! " + ex.Message.ToString();
             }
 
-            if (!flag)
+            if (!bSuccess)
             {
                 ShowUI myUI = new ShowUI();
                 myUI.ShowPagePublic(ErrMsg);

@@ -22,7 +22,7 @@ namespace Elrorex
         }
         protected void ShowData()
         {
-            bool err = true;
+            bool bSuccess = true;
             string msg = "";
             try
             {
@@ -31,7 +31,7 @@ namespace Elrorex
                 ID = cf.InitString(ID);
                 if (cf.IsNullOrEmpty(ID))
                 {
-                    err = false;
+                    bSuccess = false;
                     msg = "无效的参数";
                 }
                 else
@@ -50,18 +50,18 @@ namespace Elrorex
                     }
                     else
                     {
-                        err = false;
+                        bSuccess = false;
                         msg = "请求的数据不存在";
                     }
                 }
             }
             catch (Exception ex)
             {
-                err = false;
+                bSuccess = false;
                 msg = "Error! " + ex.Message.ToString();
             }
 
-            if (!err)
+            if (!bSuccess)
             {
                 ShowUI ui = new ShowUI();
                 ui.ShowPagePublic(msg);

@@ -100,9 +100,9 @@ namespace ELROREX.regsiter
             {
                 try
                 {
-                    string logindate = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
+                    string editDate = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
                     StringBuilder Sqlstr = new StringBuilder();
-                    Sqlstr.AppendFormat("update BS_Admin set Password='{1}',EditDate='{2}' where UserID='{0}'",strUserID,cf.PasswordHash(strPassWord),logindate);
+                    Sqlstr.AppendFormat("update BS_Admin set Password='{1}',EditDate='{2}' where UserID='{0}'",strUserID,cf.PasswordHash(strPassWord),editDate);
                     db.ExcuteCommandSql(Sqlstr.ToString());
                 }
                 catch
